@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Lorleza
+{
+    public partial class App : Application
+    {
+    }
+}
