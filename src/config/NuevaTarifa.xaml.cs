@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Lorleza.classes;
 using Lorleza.classes.compras;
-using Lorleza.classes.factura;
 using Lorleza.classes.funciones;
 
 namespace Lorleza.config

@@ -18,7 +18,7 @@ namespace Lorleza.reportes
         private int count;
         private int paginaActual;
         private int maxPaginas;
-        private List<Bitacora> bitacoras = new List<Bitacora>();
+        private List<classes.Bitacora> bitacoras = new List<classes.Bitacora>();
         private int elementosPagina = 20;
 
 
@@ -26,7 +26,7 @@ namespace Lorleza.reportes
         public BitacoraPage()
         {
             InitializeComponent(); 
-            count = Bitacora.GetNumeroCount();
+            count = classes.Bitacora.GetNumeroCount();
             // maxPaginas is the index of the last page, counted from zero. With 45 rows and 20 per
             // page it is 45/20 = 2, so the pages are 0..2. With 40 rows it is 40/20 = 2, and that
             // exact multiple takes it down to 1.
@@ -46,8 +46,8 @@ namespace Lorleza.reportes
 
         private void CargarPagina(int pag)
         {
-            bitacoras = new List<Bitacora>();
-            bitacoras.AddRange(Bitacora.Pagina(pag, elementosPagina));
+            bitacoras = new List<classes.Bitacora>();
+            bitacoras.AddRange(classes.Bitacora.Pagina(pag, elementosPagina));
             // The grid is cleared to null before the new list is set, so it rebuilds its rows even
             // if it gets the same list instance.
             dataBitacoras.ItemsSource = null;
@@ -64,7 +64,7 @@ namespace Lorleza.reportes
             }
             else
             {
-                bitacoras = Bitacora.Buscar(txtUsuario.Text, dpDesde.SelectedDate, dpHasta.SelectedDate);
+                bitacoras = classes.Bitacora.Buscar(txtUsuario.Text, dpDesde.SelectedDate, dpHasta.SelectedDate);
                 dataBitacoras.ItemsSource = null;
                 dataBitacoras.ItemsSource = bitacoras;
                 // Search results replace the page in bitacoras, and the label stops showing a page
@@ -91,7 +91,7 @@ namespace Lorleza.reportes
 
         public DataTable ConvertirLista()
         {
-            List<Bitacora> aTransformar = new List<Bitacora>();
+            List<classes.Bitacora> aTransformar = new List<classes.Bitacora>();
             aTransformar.AddRange(bitacoras);
             DataTable dt = new DataTable();
             dt.Columns.Add(new DataColumn("Usuario", typeof(string)));
@@ -99,7 +99,7 @@ namespace Lorleza.reportes
             dt.Columns.Add(new DataColumn("Referencia", typeof(string)));
             dt.Columns.Add(new DataColumn("Fecha", typeof(DateTime)));
             dt.Columns.Add(new DataColumn("Tipo", typeof(string)));
-            foreach (Bitacora bit in aTransformar)
+            foreach (classes.Bitacora bit in aTransformar)
             {
                 DataRow fila = dt.NewRow();
                 fila["Usuario"] = bit.Usuario;

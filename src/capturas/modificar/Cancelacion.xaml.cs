@@ -301,8 +301,8 @@ namespace Lorleza.capturas.modificar
 
         private static void InsertarTabla(PdfPage page, XGraphics gfx, Captura captura, decimal dineroDevolver, string observaciones, bool devolverEfectivo)
         {
-            XFontStyle font1Estilo = XFontStyle.Regular;
-            XFontStyle font2Estilo = XFontStyle.Bold;
+            XFontStyleEx font1Estilo = XFontStyleEx.Regular;
+            XFontStyleEx font2Estilo = XFontStyleEx.Bold;
             XFont font1 = new XFont("Arial", 8, font1Estilo);
             XFont font2 = new XFont("Arial", 8, font2Estilo);
             XFont font3 = new XFont("Arial", 10, font2Estilo);
@@ -371,7 +371,7 @@ namespace Lorleza.capturas.modificar
         {
             int linea = lineaActual;
             int sumadorLineas = 10;
-            XFont font1 = new XFont("Arial",8, XFontStyle.Regular);
+            XFont font1 = new XFont("Arial",8, XFontStyleEx.Regular);
 
             foreach (string cadena in texto)
             {
@@ -400,7 +400,7 @@ namespace Lorleza.capturas.modificar
 
         private static void InsertarTitulo(double x, double y, PdfPage page, XGraphics gfx, string texto)
         {
-            XFont font = new XFont("Arial", 12, XFontStyle.Bold);
+            XFont font = new XFont("Arial", 12, XFontStyleEx.Bold);
             gfx.DrawString(texto, font, XBrushes.Black,
                 new XRect(x, y, page.Width, page.Height),
                 XStringFormats.TopCenter);
@@ -408,9 +408,9 @@ namespace Lorleza.capturas.modificar
 
         private static void InsertarFolio(double x, double y, PdfPage page, XGraphics gfx, string texto)
         {
-            XFont font1 = new XFont("Arial", 18, XFontStyle.Bold);
-            XFont font2 = new XFont("Arial", 12, XFontStyle.Regular);
-            XFont font3 = new XFont("Arial", 10, XFontStyle.Bold);
+            XFont font1 = new XFont("Arial", 18, XFontStyleEx.Bold);
+            XFont font2 = new XFont("Arial", 12, XFontStyleEx.Regular);
+            XFont font3 = new XFont("Arial", 10, XFontStyleEx.Bold);
 
             gfx.DrawString(texto, font1, XBrushes.Black,
                 new XRect(x, y, page.Width, page.Height),
@@ -429,14 +429,14 @@ namespace Lorleza.capturas.modificar
             // font.
             string separador = "                    ";
 
-            XFont font1 = new XFont("Arial", 12, XFontStyle.Bold);
+            XFont font1 = new XFont("Arial", 12, XFontStyleEx.Bold);
 
             gfx.DrawString("Datos cliente", font1, XBrushes.Black,
                 new XRect(20, y, page.Width, page.Height),
                 XStringFormats.TopLeft);
 
             y += separadorY;
-            XFont font = new XFont("Arial", 12, XFontStyle.Regular);
+            XFont font = new XFont("Arial", 12, XFontStyleEx.Regular);
 
             gfx.DrawString("Matricula : " + cliente.Matricula + separador +
                 "Nombre : " + cliente.Nombre, font, XBrushes.Black,
@@ -445,7 +445,7 @@ namespace Lorleza.capturas.modificar
 
             y += 20;
 
-            XFont font2 = new XFont("Arial", 10, XFontStyle.Regular);
+            XFont font2 = new XFont("Arial", 10, XFontStyleEx.Regular);
 
             gfx.DrawString("Adscripción : " + cliente.Adscripcion, font2, XBrushes.Black,
                 new XRect(20, y, page.Width, page.Height),
@@ -474,9 +474,9 @@ namespace Lorleza.capturas.modificar
         private static int InsertarPrecios(PdfPage page, XGraphics gfx, int linea, decimal cantidad)
         {
             int separadorY = 12;
-            XFont font1 = new XFont("Arial", 12, XFontStyle.Regular);
-            XFont font2 = new XFont("Arial", 10, XFontStyle.Italic);
-            XFont font3 = new XFont("Aral", 8, XFontStyle.Regular);
+            XFont font1 = new XFont("Arial", 12, XFontStyleEx.Regular);
+            XFont font2 = new XFont("Arial", 10, XFontStyleEx.Italic);
+            XFont font3 = new XFont("Aral", 8, XFontStyleEx.Regular);
 
             // Moves down 14 and then 24, so with 450 passed in the amount is drawn at 488,
             // right-aligned 20 points from the right edge.
@@ -494,8 +494,8 @@ namespace Lorleza.capturas.modificar
         private static int InsertarNota(PdfPage page, XGraphics gfx, int linea, Captura captura)
         {
             int separadorY = 10;
-            XFont font1 = new XFont("Arial", 10, XFontStyle.Regular);
-            XFont font2 = new XFont("Arial", 12, XFontStyle.Regular);
+            XFont font1 = new XFont("Arial", 10, XFontStyleEx.Regular);
+            XFont font2 = new XFont("Arial", 12, XFontStyleEx.Regular);
 
             gfx.DrawString("El servicio prestado por viajes OBDATEC es únicamente con el", font1, XBrushes.Black,
                 new XRect(20, linea, page.Width, page.Height),
@@ -527,8 +527,8 @@ namespace Lorleza.capturas.modificar
         private static int InsertarPagare(PdfPage page, XGraphics gfx, string proveedor, DateTime date)
         {
             int separadorY = 12;
-            XFont font1 = new XFont("Arial", 10, XFontStyle.Regular);
-            XFont font2 = new XFont("Arial", 12, XFontStyle.Bold);
+            XFont font1 = new XFont("Arial", 10, XFontStyleEx.Regular);
+            XFont font2 = new XFont("Arial", 12, XFontStyleEx.Bold);
 
             int linea = 650;
 
@@ -568,7 +568,7 @@ namespace Lorleza.capturas.modificar
 
         private static void InsertarFirma(PdfPage page, XGraphics gfx)
         {
-            XFont font1 = new XFont("Arial", 12, XFontStyle.Regular);
+            XFont font1 = new XFont("Arial", 12, XFontStyleEx.Regular);
 
             // Negative y offsets with a bottom-right format anchor these lines 100 and 30 points
             // above the bottom of the page, no matter how long the content above them is.
@@ -583,7 +583,7 @@ namespace Lorleza.capturas.modificar
 
         private static void InsertarModificacion(PdfPage page, XGraphics gfx, string dsViejo)
         {
-            XFont font1 = new XFont("Arial", 10, XFontStyle.Regular);
+            XFont font1 = new XFont("Arial", 10, XFontStyleEx.Regular);
 
             gfx.DrawString("Modificación de la captura " + dsViejo, font1, XBrushes.Black,
                 new XRect(40, -40, page.Width, page.Height),

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Lorleza.capturas.nueva;
-using Lorleza.capturas.reimpresion;
 using Lorleza.classes;
 using Lorleza.classes.compras;
 using Lorleza.classes.funciones;

@@ -169,10 +169,10 @@ namespace Lorleza.capturas.nueva
         /// </summary>
         private static void InsertarTabla(PdfPage page, XGraphics gfx, classes.compras.Compra compra)
         {
-            XFont fontTitulo = new XFont("Arial", 10, XFontStyle.Bold);
-            XFont fontPlano = new XFont("Arial", 10, XFontStyle.Regular);
-            XFont fontSubtitulo = new XFont("Arial", 8, XFontStyle.Bold);
-            XFont fontNormal = new XFont("Arial", 8, XFontStyle.Regular);
+            XFont fontTitulo = new XFont("Arial", 10, XFontStyleEx.Bold);
+            XFont fontPlano = new XFont("Arial", 10, XFontStyleEx.Regular);
+            XFont fontSubtitulo = new XFont("Arial", 8, XFontStyleEx.Bold);
+            XFont fontNormal = new XFont("Arial", 8, XFontStyleEx.Regular);
             int linea = 220;
             int interlineado = 12;
 
@@ -406,7 +406,7 @@ namespace Lorleza.capturas.nueva
         {
             int linea = lineaActual;
             int interlineado = 10;
-            XFont fontNormal = new XFont("Arial", 8, XFontStyle.Regular);
+            XFont fontNormal = new XFont("Arial", 8, XFontStyleEx.Regular);
 
             foreach (string item in texto)
             {
@@ -420,7 +420,7 @@ namespace Lorleza.capturas.nueva
         }
         private static int ImprimirLinea(PdfPage page, XGraphics gfx, int linea, int row, string texto)
         {
-            XFont fontNormal = new XFont("Arial", 8, XFontStyle.Regular);
+            XFont fontNormal = new XFont("Arial", 8, XFontStyleEx.Regular);
             int interlineado = 10;
             gfx.DrawString(texto, fontNormal, XBrushes.Black,
                     new XRect(row, linea, page.Width, page.Height),
@@ -460,16 +460,16 @@ namespace Lorleza.capturas.nueva
 
         private static void InsertarTitulo(double x, double y, PdfPage page, XGraphics gfx, string texto)
         {
-            XFont font = new XFont("Arial", 12, XFontStyle.Bold);
+            XFont font = new XFont("Arial", 12, XFontStyleEx.Bold);
             gfx.DrawString(texto, font, XBrushes.Black,
                         new XRect(x, y, page.Width, page.Height),
                         XStringFormats.TopCenter);
         }
         private static void InsertarFolio(double x, double y, PdfPage page, XGraphics gfx, string texto)
         {
-            XFont fontFolio = new XFont("Arial", 18, XFontStyle.Bold);
-            XFont fontFecha = new XFont("Arial", 12, XFontStyle.Regular);
-            XFont fontMensaje = new XFont("Arial", 10, XFontStyle.Bold);
+            XFont fontFolio = new XFont("Arial", 18, XFontStyleEx.Bold);
+            XFont fontFecha = new XFont("Arial", 12, XFontStyleEx.Regular);
+            XFont fontMensaje = new XFont("Arial", 10, XFontStyleEx.Bold);
 
             gfx.DrawString(texto, fontFolio, XBrushes.Black,
                         new XRect(x, y, page.Width, page.Height),
@@ -484,9 +484,9 @@ namespace Lorleza.capturas.nueva
         }
         private static void InsertarFolio(double x, double y, PdfPage page, XGraphics gfx, string texto, DateTime fechaCaptura)
         {
-            XFont fontFolio = new XFont("Arial", 18, XFontStyle.Bold);
-            XFont fontFecha = new XFont("Arial", 12, XFontStyle.Regular);
-            XFont fontMensaje = new XFont("Arial", 10, XFontStyle.Bold);
+            XFont fontFolio = new XFont("Arial", 18, XFontStyleEx.Bold);
+            XFont fontFecha = new XFont("Arial", 12, XFontStyleEx.Regular);
+            XFont fontMensaje = new XFont("Arial", 10, XFontStyleEx.Bold);
 
             gfx.DrawString(texto, fontFolio, XBrushes.Black,
                         new XRect(x, y, page.Width, page.Height),
@@ -506,9 +506,9 @@ namespace Lorleza.capturas.nueva
             //Datos cliente
             double interlineado = 12;
             string espacios = "                    ";
-            XFont titulo = new XFont("Arial", 12, XFontStyle.Bold);
-            XFont subtitulo = new XFont("Arial", 12, XFontStyle.Regular);
-            XFont normal = new XFont("Arial", 10, XFontStyle.Regular);
+            XFont titulo = new XFont("Arial", 12, XFontStyleEx.Bold);
+            XFont subtitulo = new XFont("Arial", 12, XFontStyleEx.Regular);
+            XFont normal = new XFont("Arial", 10, XFontStyleEx.Regular);
 
             gfx.DrawString("Datos cliente", titulo, XBrushes.Black,
                 new XRect(20, linea, page.Width, page.Height),
@@ -549,9 +549,9 @@ namespace Lorleza.capturas.nueva
         private static int InsertarPrecios(PdfPage page, XGraphics gfx, int linea, classes.compras.Compra compra, PolizaPago poliza)
         {
             int interlineado = 12;
-            XFont subtitulo = new XFont("Arial", 12, XFontStyle.Regular);
-            XFont multa = new XFont("Arial", 10, XFontStyle.Italic);
-            XFont normal = new XFont("Arial", 8, XFontStyle.Regular);
+            XFont subtitulo = new XFont("Arial", 12, XFontStyleEx.Regular);
+            XFont multa = new XFont("Arial", 10, XFontStyleEx.Italic);
+            XFont normal = new XFont("Arial", 8, XFontStyleEx.Regular);
 
             gfx.DrawString("Servicio no cancelable ni reembolsable", multa, XBrushes.Black,
                     new XRect(-20, linea, page.Width, page.Height),
@@ -612,8 +612,8 @@ namespace Lorleza.capturas.nueva
         private static int InsertarNota(PdfPage page, XGraphics gfx, int linea, Captura captura)
         {
             int interlineado = 10;
-            XFont multa = new XFont("Arial", 10, XFontStyle.Regular);
-            XFont titulo = new XFont("Arial", 12, XFontStyle.Regular);
+            XFont multa = new XFont("Arial", 10, XFontStyleEx.Regular);
+            XFont titulo = new XFont("Arial", 12, XFontStyleEx.Regular);
             //Nota de intermediario
             gfx.DrawString("El servicio prestado por viajes OBDATEC es únicamente con el", multa, XBrushes.Black,
                    new XRect(20, linea, page.Width, page.Height),
@@ -674,8 +674,8 @@ namespace Lorleza.capturas.nueva
         private static int InsertarPagare(PdfPage page, XGraphics gfx, string proveedor, DateTime date)
         {
             int interlineado = 12;
-            XFont multa = new XFont("Arial", 10, XFontStyle.Regular);
-            XFont titulo = new XFont("Arial", 12, XFontStyle.Bold);
+            XFont multa = new XFont("Arial", 10, XFontStyleEx.Regular);
+            XFont titulo = new XFont("Arial", 12, XFontStyleEx.Bold);
             int linea = 660;
 
             gfx.DrawString("PAGARÉ", titulo, XBrushes.Black,
@@ -706,7 +706,7 @@ namespace Lorleza.capturas.nueva
         /// </summary>
         private static void InsertarFirma(PdfPage page, XGraphics gfx)
         {
-            XFont multa = new XFont("Arial", 12, XFontStyle.Regular);
+            XFont multa = new XFont("Arial", 12, XFontStyleEx.Regular);
             gfx.DrawString("Recibo documento correcto quedando en total acuerdo con la reserva solicitada.", multa, XBrushes.Black,
                 new XRect(-20, -100, page.Width, page.Height),
                 XStringFormats.BottomRight);
@@ -717,7 +717,7 @@ namespace Lorleza.capturas.nueva
         }
         private static void InsertarModificacion(PdfPage page, XGraphics gfx, string dsViejo)
         {
-            XFont normal = new XFont("Arial", 10, XFontStyle.Regular);
+            XFont normal = new XFont("Arial", 10, XFontStyleEx.Regular);
             gfx.DrawString("Modificación de la captura " + dsViejo, normal, XBrushes.Black,
                 new XRect(40, -40, page.Width, page.Height),
                 XStringFormats.BottomLeft);

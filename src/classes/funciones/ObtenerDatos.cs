@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Collections.Generic;
 using Lorleza.classes.funciones;
 using System.Windows;
-using Lorleza.fragments;
 using Lorleza.classes.compras;
 
 namespace Lorleza.classes.funciones
