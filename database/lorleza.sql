@@ -330,4 +330,68 @@ END$$
 
 -- ==================================================================== reports
 
+-- sale rows (set V); the report page builds the filter over T1 capturas, T5 clientes, T6 usuarios
+-- (the seller) and T7 proveedores, and it may be empty
+CREATE PROCEDURE obtenerVentasBuscar(IN _whereClause TEXT)
+BEGIN
+  SET @ventas = CONCAT('SELECT IFNULL(DATE_FORMAT(T3.limite, ''%Y-%m-%d''), ''N/A'') AS limite, T1.idpoliza,
+      (SELECT IFNULL(SUM(i.cantidad), 0) FROM impuestos_compra i WHERE i.idcompra = T2.idcompra AND i.nombre IN (''RA'', ''R/A'')) AS RA,
+      T1.fecha AS fechaCaptura, IFNULL(T4.pagado, 0) AS cantidadPagada, T2.total - IFNULL(T4.pagado, 0) AS saldoPendiente,
+      (SELECT IFNULL(SUM(e.total), 0) FROM extras e WHERE e.idcompra = T2.idcompra) AS serviciosExtras, T1.cancelada,
+      (SELECT IFNULL(SUM(d.cantidad_proveedor), 0) FROM devoluciones d WHERE d.idcaptura = T1.idcaptura) AS cantidadProveedor,
+      (SELECT IFNULL(SUM(d.cantidad_ra), 0) FROM devoluciones d WHERE d.idcaptura = T1.idcaptura) AS cantidadRA,
+      T1.idcaptura AS referencia, T2.subtotal, T2.total, T2.comentarios, T2.dolar, T2.idcompra,
+      T5.matricula, T5.adscripcion, T5.nombre AS nombreCliente, T5.direccion, T5.telefono, T5.celular, T5.codigo,
+      T5.estado, T5.ciudad, T5.correo, T5.correo_extra, T6.id AS idusuario, T6.nombre AS nombreVendedor, T6.usuario,
+      T7.nombre AS nombreProveedor, T7.tipo
+    FROM capturas T1
+    JOIN compras T2 ON T2.idcompra = T1.idcompra
+    JOIN polizas T3 ON T3.idpoliza = T1.idpoliza
+    LEFT JOIN (SELECT idpoliza, SUM(cantidad) AS pagado FROM pagos GROUP BY idpoliza) T4 ON T4.idpoliza = T1.idpoliza
+    JOIN clientes T5 ON T5.matricula = T1.idcliente
+    JOIN usuarios T6 ON T6.id = T1.idusuario
+    JOIN proveedores T7 ON T7.idproveedor = T1.idproveedor',
+    IF(_whereClause <> '', CONCAT(' WHERE ', _whereClause), ''), ' ORDER BY T1.fecha, T1.idcaptura');
+  PREPARE ventas FROM @ventas;
+  EXECUTE ventas;
+  DEALLOCATE PREPARE ventas;
+END$$
+
+CREATE PROCEDURE obtenerVentas()
+BEGIN
+  CALL obtenerVentasBuscar('');
+END$$
+
+CREATE PROCEDURE obtenerPagosTotales()
+BEGIN
+  SELECT forma, cantidad, idpoliza, fecha FROM pagos ORDER BY idpago;
+END$$
+
+CREATE PROCEDURE obtenerTodosImpuestosCompra()
+BEGIN
+  SELECT idcompra, nombre, cantidad FROM impuestos_compra ORDER BY idimpuesto;
+END$$
+
+CREATE PROCEDURE obtenerReportePagos()
+BEGIN
+  SELECT c.idcaptura, cl.matricula, cl.nombre, p.forma, p.cantidad, p.fecha
+  FROM pagos p
+  JOIN capturas c ON c.idpoliza = p.idpoliza
+  JOIN clientes cl ON cl.matricula = c.idcliente
+  ORDER BY p.fecha, p.idpago;
+END$$
+
+-- analytic report: captures of a supplier (0 = every supplier) from _desde up to, not including, _hasta
+CREATE PROCEDURE select_analitico_view(IN _idproveedor INT, IN _desde DATETIME, IN _hasta DATETIME)
+BEGIN
+  SELECT c.idcaptura, c.cancelada, c.idcompra, c.idpoliza, c.fecha, cl.nombre, co.subtotal, co.cargos_extra, co.total,
+         IFNULL(p.pagado, 0) AS cantidad_pagada, co.total - IFNULL(p.pagado, 0) AS cantidad_pendiente
+  FROM capturas c
+  JOIN compras co ON co.idcompra = c.idcompra
+  JOIN clientes cl ON cl.matricula = c.idcliente
+  LEFT JOIN (SELECT idpoliza, SUM(cantidad) AS pagado FROM pagos GROUP BY idpoliza) p ON p.idpoliza = c.idpoliza
+  WHERE (_idproveedor = 0 OR c.idproveedor = _idproveedor) AND c.fecha >= _desde AND c.fecha < _hasta
+  ORDER BY c.fecha, c.idcaptura;
+END$$
+
 DELIMITER ;

@@ -160,9 +160,9 @@ namespace Lorleza.reportes
             hoja2.Range[hoja2.Cells[1, 1], hoja2.Cells[1, 3]].Merge();
             hoja2.Cells[3, 1] = "OFICINA DE TURISMO OBDATEC AGENCIA DE VIAJES";
             hoja2.Range[hoja2.Cells[3, 1], hoja2.Cells[3, 3]].Merge();
-            // hasta already holds the day after the chosen end date here, so the period printed is
-            // one day later than what the user picked.
-            hoja2.Cells[5, 1] = "PERIODO DEL " + desde.ToString("dd/MM/yyyy") + " al " + hasta.ToString("dd/MM/yyyy");
+            // hasta holds the day after the chosen end date (the exclusive bound), so one day is
+            // taken off to print the end date the user picked.
+            hoja2.Cells[5, 1] = "PERIODO DEL " + desde.ToString("dd/MM/yyyy") + " al " + hasta.AddDays(-1).ToString("dd/MM/yyyy");
             hoja2.Range[hoja2.Cells[5, 1], hoja2.Cells[5, 3]].Merge();
             hoja2.Cells[6, 1] = "PROVEEDOR: " + nombreProveedor;
             hoja2.Range[hoja2.Cells[6, 1], hoja2.Cells[6, 3]].Merge();
