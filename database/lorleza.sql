@@ -351,7 +351,7 @@ BEGIN
     JOIN clientes T5 ON T5.matricula = T1.idcliente
     JOIN usuarios T6 ON T6.id = T1.idusuario
     JOIN proveedores T7 ON T7.idproveedor = T1.idproveedor',
-    IF(_whereClause <> '', CONCAT(' WHERE ', _whereClause), ''), ' ORDER BY T1.fecha, T1.idcaptura');
+    IF(_whereClause <> '', CONCAT(' WHERE ', _whereClause), ''), ' ORDER BY T1.fecha, T1.idcompra');
   PREPARE ventas FROM @ventas;
   EXECUTE ventas;
   DEALLOCATE PREPARE ventas;
@@ -391,7 +391,7 @@ BEGIN
   JOIN clientes cl ON cl.matricula = c.idcliente
   LEFT JOIN (SELECT idpoliza, SUM(cantidad) AS pagado FROM pagos GROUP BY idpoliza) p ON p.idpoliza = c.idpoliza
   WHERE (_idproveedor = 0 OR c.idproveedor = _idproveedor) AND c.fecha >= _desde AND c.fecha < _hasta
-  ORDER BY c.fecha, c.idcaptura;
+  ORDER BY c.fecha, c.idcompra;
 END$$
 
 DELIMITER ;
