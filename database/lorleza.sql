@@ -324,6 +324,186 @@ END$$
 
 -- ==================================================================== captures
 
+CREATE PROCEDURE _asignarId()
+BEGIN
+  UPDATE folio SET ultimo = LAST_INSERT_ID(ultimo + 1) WHERE id = 1;
+  SELECT LAST_INSERT_ID() AS id;
+END$$
+
+-- hands the last folio back, unless a capture was already saved under it
+CREATE PROCEDURE _decrementoId()
+BEGIN
+  UPDATE folio SET ultimo = ultimo - 1
+  WHERE id = 1 AND NOT EXISTS (SELECT 1 FROM capturas WHERE idcaptura = CAST(folio.ultimo AS CHAR));
+END$$
+
+-- _salida and _regreso arrive as dd/MM/yyyy text and are kept as text
+CREATE PROCEDURE _nuevaCompra(IN _idcaptura VARCHAR(20), IN _reservacion VARCHAR(150), IN _subtotal DECIMAL(12,2),
+                              IN _total DECIMAL(12,2), IN _cargos_extra DECIMAL(12,2), IN _comentarios TEXT,
+                              IN _dolar INT, IN _origen VARCHAR(100), IN _destino VARCHAR(100),
+                              IN _salida VARCHAR(10), IN _regreso VARCHAR(10))
+BEGIN
+  INSERT INTO compras (idcaptura, reservacion, subtotal, total, cargos_extra, comentarios, dolar, origen, destino, salida, regreso)
+  VALUES (_idcaptura, IFNULL(_reservacion, ''), _subtotal, _total, _cargos_extra, _comentarios, _dolar, IFNULL(_origen, ''),
+          _destino, _salida, _regreso);
+  SELECT LAST_INSERT_ID() AS id;
+END$$
+
+-- _limite arrives as dd/MM/yyyy text, or NULL when there is no deadline
+CREATE PROCEDURE _nuevaPoliza(IN _id VARCHAR(20), IN _limite VARCHAR(10))
+BEGIN
+  INSERT INTO polizas (idcaptura, limite) VALUES (_id, STR_TO_DATE(_limite, '%d/%m/%Y'));
+  SELECT LAST_INSERT_ID() AS id;
+END$$
+
+CREATE PROCEDURE _nuevoPago(IN _forma VARCHAR(45), IN _cantidad DECIMAL(12,2), IN _idPoli INT)
+BEGIN
+  INSERT INTO pagos (idpoliza, forma, cantidad) VALUES (_idPoli, _forma, _cantidad);
+END$$
+
+CREATE PROCEDURE _nuevoImpuesto(IN _nombre VARCHAR(100), IN _porcentaje DECIMAL(10,2), IN _cantidad DECIMAL(12,2),
+                                IN _idcompra INT, IN _agregar INT)
+BEGIN
+  INSERT INTO impuestos_compra (idcompra, nombre, porcentaje, cantidad, agregar)
+  VALUES (_idcompra, _nombre, _porcentaje, _cantidad, _agregar);
+END$$
+
+-- passenger dates are kept as sent: dd/MM/yyyy text, "Fecha abierta", empty or NULL
+CREATE PROCEDURE _nuevoPasaje(IN _nombre VARCHAR(150), IN _tipo VARCHAR(20), IN _asiento VARCHAR(10),
+                              IN _cantidad DECIMAL(12,2), IN _origen VARCHAR(100), IN _destino VARCHAR(100),
+                              IN _fechaSalida VARCHAR(20), IN _fechaRegreso VARCHAR(20), IN _redondo INT, IN _idcompra INT)
+BEGIN
+  INSERT INTO pasajeros (idcompra, nombre, tipo, asiento, cantidad, origen, destino, fechasalida, fecharegreso, redondo)
+  VALUES (_idcompra, _nombre, _tipo, IFNULL(_asiento, ''), _cantidad, _origen, _destino, IFNULL(_fechaSalida, ''),
+          _fechaRegreso, _redondo);
+END$$
+
+-- _llegada and _salida arrive as yyyy-MM-dd text
+CREATE PROCEDURE _nuevaReservacion(IN _habitacion VARCHAR(100), IN _extra_adultos DECIMAL(12,2), IN _extra_menores DECIMAL(12,2),
+                                   IN _extra_junior DECIMAL(12,2), IN _pex INT, IN _mnr INT, IN _jnr INT,
+                                   IN _llegada VARCHAR(10), IN _salida VARCHAR(10), IN _noches INT,
+                                   IN _precio DECIMAL(12,2), IN _total DECIMAL(12,2), IN _idcompra INT)
+BEGIN
+  INSERT INTO reservaciones (idcompra, habitacion, extra_adultos, extra_menores, extra_junior, pex, mnr, jnr,
+                             llegada, salida, noches, precio, total)
+  VALUES (_idcompra, _habitacion, _extra_adultos, _extra_menores, _extra_junior, _pex, _mnr, _jnr,
+          _llegada, _salida, _noches, _precio, _total);
+END$$
+
+CREATE PROCEDURE _nuevoExtra(IN _nombre VARCHAR(100), IN _cantidad INT, IN _total DECIMAL(12,2), IN _idcompra INT)
+BEGIN
+  INSERT INTO extras (idcompra, nombre, cantidad, total) VALUES (_idcompra, _nombre, _cantidad, _total);
+END$$
+
+CREATE PROCEDURE insert_item(IN _idcompra INT, IN _nombre VARCHAR(150), IN _precio DECIMAL(12,2), IN _cantidad INT)
+BEGIN
+  INSERT INTO items (idcompra, nombre, precio, cantidad) VALUES (_idcompra, _nombre, _precio, _cantidad);
+END$$
+
+-- the seller comes as an alias; an unknown alias fails (idusuario is NOT NULL)
+CREATE PROCEDURE _nuevaCaptura(IN _idcaptura VARCHAR(20), IN _idcliente INT, IN _idproveedor INT, IN _idpoliza INT,
+                               IN _idcompra INT, IN _vendedor VARCHAR(45))
+BEGIN
+  DECLARE _idusuario INT DEFAULT (SELECT id FROM usuarios WHERE usuario = _vendedor);
+  INSERT INTO capturas (idcaptura, idcliente, idproveedor, idpoliza, idcompra, idusuario)
+  VALUES (_idcaptura, _idcliente, _idproveedor, _idpoliza, _idcompra, _idusuario);
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor, idcaptura, idcliente)
+  VALUES (_idusuario, 'Capturas', CONCAT('Nueva captura ', _idcaptura), _idproveedor, _idcaptura, _idcliente);
+END$$
+
+-- one row per capture as the capture lists read it; limite is 'N/A' when there is no deadline
+CREATE VIEW vista_capturas AS
+  SELECT IFNULL(DATE_FORMAT(po.limite, '%Y-%m-%d'), 'N/A') AS limite, c.idpoliza,
+         IFNULL((SELECT SUM(pa.cantidad) FROM pagos pa WHERE pa.idpoliza = c.idpoliza), 0) AS cantidadPagada,
+         c.idcaptura, u.nombre AS nombreVendedor, c.cancelada, co.subtotal, co.total, co.comentarios, co.dolar,
+         c.idcompra, co.reservacion, cl.matricula, cl.adscripcion, cl.nombre, cl.direccion, cl.telefono, cl.celular,
+         cl.codigo, cl.estado, cl.ciudad, cl.correo, cl.correo_extra, cl.saldo_a_favor AS saldoAFavor,
+         c.idproveedor, pr.nombre AS nombreProveedor, pr.tipo, c.fecha
+  FROM capturas c
+  JOIN polizas po ON po.idpoliza = c.idpoliza
+  JOIN compras co ON co.idcompra = c.idcompra
+  JOIN clientes cl ON cl.matricula = c.idcliente
+  JOIN proveedores pr ON pr.idproveedor = c.idproveedor
+  JOIN usuarios u ON u.id = c.idusuario$$
+
+CREATE PROCEDURE count_capturas()
+BEGIN
+  SELECT COUNT(*) AS num FROM capturas;
+END$$
+
+CREATE PROCEDURE pagina_capturas(IN _limit INT, IN _offset INT)
+BEGIN
+  SELECT * FROM vista_capturas ORDER BY fecha DESC, idcompra DESC LIMIT _limit OFFSET _offset;
+END$$
+
+-- the text is looked for in the folio, the client (name or matrícula) and the supplier; _final is exclusive
+CREATE PROCEDURE busqueda_capturas(IN _busqueda VARCHAR(255), IN _inicio DATETIME, IN _final DATETIME)
+BEGIN
+  SELECT * FROM vista_capturas
+  WHERE fecha >= _inicio AND fecha < _final
+    AND (idcaptura LIKE CONCAT('%', _busqueda, '%') OR nombre LIKE CONCAT('%', _busqueda, '%')
+         OR matricula LIKE CONCAT('%', _busqueda, '%') OR nombreProveedor LIKE CONCAT('%', _busqueda, '%'))
+  ORDER BY fecha DESC, idcompra DESC;
+END$$
+
+CREATE PROCEDURE buscarCaptura()
+BEGIN
+  SELECT * FROM vista_capturas ORDER BY fecha DESC, idcompra DESC;
+END$$
+
+-- _id is the capture folio
+CREATE PROCEDURE obtenerPolizaPorId(IN _id VARCHAR(20))
+BEGIN
+  SELECT po.idpoliza, IFNULL(DATE_FORMAT(po.limite, '%Y-%m-%d'), 'N/A') AS limite
+  FROM capturas c JOIN polizas po ON po.idpoliza = c.idpoliza
+  WHERE c.idcaptura = _id;
+END$$
+
+-- _id is the poliza id
+CREATE PROCEDURE obtenerListaPagosPorId(IN _id INT)
+BEGIN
+  SELECT idpago, forma, cantidad, fecha, idpoliza FROM pagos WHERE idpoliza = _id ORDER BY fecha, idpago;
+END$$
+
+CREATE PROCEDURE obtenerImpuestosCompra(IN _idcompra INT)
+BEGIN
+  SELECT idimpuesto, nombre, porcentaje, cantidad, agregar FROM impuestos_compra WHERE idcompra = _idcompra ORDER BY idimpuesto;
+END$$
+
+CREATE PROCEDURE obtenerExtrasCompras(IN _idcompra INT)
+BEGIN
+  SELECT idextra, nombre, cantidad, total FROM extras WHERE idcompra = _idcompra ORDER BY idextra;
+END$$
+
+CREATE PROCEDURE obtenerPasajerosID(IN _idcompra INT)
+BEGIN
+  SELECT idpasajero, nombre, tipo, asiento, cantidad, origen, destino, fechasalida, fecharegreso, redondo
+  FROM pasajeros WHERE idcompra = _idcompra ORDER BY idpasajero;
+END$$
+
+CREATE PROCEDURE obtenerReservacionesId(IN _idcompra INT)
+BEGIN
+  SELECT idreservacion, habitacion, extra_adultos, extra_menores, extra_junior, pex, mnr, jnr,
+         DATE_FORMAT(llegada, '%Y-%m-%d') AS llegada, DATE_FORMAT(salida, '%Y-%m-%d') AS salida, noches, precio, total
+  FROM reservaciones WHERE idcompra = _idcompra ORDER BY idreservacion;
+END$$
+
+-- _id is the purchase id
+CREATE PROCEDURE obtenerCargoExtraMagni(IN _id INT)
+BEGIN
+  SELECT cargos_extra FROM compras WHERE idcompra = _id;
+END$$
+
+CREATE PROCEDURE obtenerFechaCaptura(IN _id VARCHAR(20))
+BEGIN
+  SELECT fecha FROM capturas WHERE idcaptura = _id;
+END$$
+
+CREATE PROCEDURE select_items(IN _idcompra INT)
+BEGIN
+  SELECT idItem, nombre, precio, cantidad FROM items WHERE idcompra = _idcompra ORDER BY idItem;
+END$$
+
 -- ==================================================================== modify and final payment
 
 -- ==================================================================== cancellation and refunds

@@ -236,6 +236,13 @@ namespace Lorleza.capturas.nueva
                     // Pago to index 2 and Validacion to index 3, which the later casts rely on.
                     if (listaPaginas.Count == 3)
                         listaPaginas.Insert(1, new Servicios(cliente.Nombre, isAdmin));
+                    // Back from the client step of a new sale, the service form takes the name of
+                    // the client now chosen. cambioNombre keeps the name first and then throws
+                    // while no supplier is chosen; the name still reaches the supplier's form.
+                    else if (!modoEditar)
+                    {
+                        try { ((Servicios)listaPaginas[1]).cambioNombre(cliente.Nombre); } catch { }
+                    }
                     break;
                 case 2:
                     compra = ((Servicios)listaPaginas[1]).ReturnData();

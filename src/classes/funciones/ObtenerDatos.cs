@@ -1005,7 +1005,8 @@ namespace Lorleza.classes.funciones
                         Cantidad = decimal.Parse(row["cantidad"].ToString()),
                         Origen = row["origen"].ToString(),
                         Destino = row["destino"].ToString(),
-                        Salida = row["fechasalida"].ToString().Substring(0, 10),
+                        // "Fecha abierta" is longer than a date and is kept whole.
+                        Salida = row["fechasalida"].ToString() == "Fecha abierta" ? "Fecha abierta" : row["fechasalida"].ToString().Substring(0, 10),
                         Regreso = regreso,
                         Redondo = Convert.ToBoolean(row["redondo"]),
                         Id = int.Parse(row["idpasajero"].ToString())
