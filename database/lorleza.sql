@@ -318,6 +318,83 @@ END$$
 
 -- ==================================================================== clients
 
+-- the client columns every search returns; the balance comes back as cantidad (never NULL)
+CREATE PROCEDURE buscarClientePorMatricula(IN _matricula INT)
+BEGIN
+  SELECT matricula, adscripcion, nombre, direccion, telefono, celular, codigo, estado, ciudad,
+         correo, correo_extra, comentarios, saldo_a_favor AS cantidad
+  FROM clientes
+  WHERE matricula = _matricula;
+END$$
+
+CREATE PROCEDURE buscarClientePorNombre(IN _nombre VARCHAR(100))
+BEGIN
+  SELECT matricula, adscripcion, nombre, direccion, telefono, celular, codigo, estado, ciudad,
+         correo, correo_extra, comentarios, saldo_a_favor AS cantidad
+  FROM clientes
+  WHERE nombre LIKE CONCAT('%', _nombre, '%')
+  ORDER BY nombre, matricula;
+END$$
+
+CREATE PROCEDURE buscarClientes()
+BEGIN
+  SELECT matricula, adscripcion, nombre, direccion, telefono, celular, codigo, estado, ciudad,
+         correo, correo_extra, comentarios
+  FROM clientes
+  ORDER BY nombre, matricula;
+END$$
+
+-- a duplicate matricula fails on the primary key; the log entry is written by agregarClienteBitacora
+CREATE PROCEDURE nuevoCliente(IN _matricula INT, IN _adscripcion VARCHAR(45), IN _nombre VARCHAR(100),
+                              IN _direccion VARCHAR(250), IN _telefono VARCHAR(14), IN _celular VARCHAR(45),
+                              IN _codigo VARCHAR(5), IN _estado VARCHAR(45), IN _ciudad VARCHAR(45),
+                              IN _correo VARCHAR(100), IN _correo_extra VARCHAR(100), IN _comentarios TEXT)
+BEGIN
+  INSERT INTO clientes (matricula, adscripcion, nombre, direccion, telefono, celular, codigo, estado,
+                        ciudad, correo, correo_extra, comentarios, saldo_a_favor)
+  VALUES (_matricula, _adscripcion, _nombre, _direccion, _telefono, _celular, _codigo, _estado,
+          _ciudad, _correo, _correo_extra, _comentarios, 0);
+END$$
+
+-- the actor comes as an alias
+CREATE PROCEDURE agregarClienteBitacora(IN _usuario VARCHAR(45), IN _matricula INT)
+BEGIN
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcliente)
+  VALUES ((SELECT id FROM usuarios WHERE usuario = _usuario), 'Cliente', 'Nuevo cliente', _matricula);
+END$$
+
+-- every field but the balance is overwritten
+CREATE PROCEDURE editarCliente(IN _matricula INT, IN _adscripcion VARCHAR(45), IN _nombre VARCHAR(100),
+                               IN _direccion VARCHAR(250), IN _telefono VARCHAR(14), IN _celular VARCHAR(45),
+                               IN _codigo VARCHAR(5), IN _estado VARCHAR(45), IN _ciudad VARCHAR(45),
+                               IN _correo VARCHAR(100), IN _correo_extra VARCHAR(100), IN _comentarios TEXT)
+BEGIN
+  UPDATE clientes
+  SET adscripcion = _adscripcion, nombre = _nombre, direccion = _direccion, telefono = _telefono,
+      celular = _celular, codigo = _codigo, estado = _estado, ciudad = _ciudad, correo = _correo,
+      correo_extra = _correo_extra, comentarios = _comentarios
+  WHERE matricula = _matricula;
+END$$
+
+-- the alias is NULL when the client is edited from inside a capture: the actor is then NULL
+CREATE PROCEDURE editarClienteBitacora(IN _usuario VARCHAR(45), IN _matricula INT)
+BEGIN
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcliente)
+  VALUES ((SELECT id FROM usuarios WHERE usuario = _usuario), 'Cliente', 'Cliente editado', _matricula);
+END$$
+
+-- captures and log entries follow through their ON UPDATE CASCADE keys; a taken matricula fails
+CREATE PROCEDURE cliente_update_matricula(IN _actual INT, IN _nuevo INT)
+BEGIN
+  UPDATE clientes SET matricula = _nuevo WHERE matricula = _actual;
+END$$
+
+-- sets the balance to _cantidad (the balance left after a capture's "Saldo a favor" payments)
+CREATE PROCEDURE actualizarSaldoAFavor(IN _idcliente INT, IN _cantidad DECIMAL(12,2))
+BEGIN
+  UPDATE clientes SET saldo_a_favor = _cantidad WHERE matricula = _idcliente;
+END$$
+
 -- ==================================================================== suppliers
 
 -- ==================================================================== rates
