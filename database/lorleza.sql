@@ -322,6 +322,115 @@ END$$
 
 -- ==================================================================== rates
 
+-- all seasons of a hotel; the reader casts the columns straight to DateTime, decimal and int
+CREATE PROCEDURE obtenerTemporadaPorProveedor(IN _idp INT)
+BEGIN
+  SELECT id, fechaInicio, fechaFinal, lunes, martes, miercoles, jueves, viernes, sabado, domingo,
+         tipoHabitacion, adultoAdicional, menorAdicional, juniorAdicional, tarifa
+  FROM temporadas
+  WHERE idproveedor = _idp
+  ORDER BY tipoHabitacion, fechaInicio, id;
+END$$
+
+-- room types of a hotel (all of its seasons, so a capture being modified still finds its room)
+CREATE PROCEDURE obtenerTiposDisponibles(IN _idp INT)
+BEGIN
+  SELECT DISTINCT tipoHabitacion FROM temporadas WHERE idproveedor = _idp ORDER BY tipoHabitacion;
+END$$
+
+-- one row per day from _inicio to _final inclusive: selected_date as 'yyyy-mm-dd' text and dia,
+-- the weekday name obtenerTarifasDia takes
+CREATE PROCEDURE intervalo_dias(IN _inicio DATE, IN _final DATE)
+BEGIN
+  WITH RECURSIVE dias (d) AS (
+    SELECT _inicio
+    UNION ALL
+    SELECT d + INTERVAL 1 DAY FROM dias WHERE d < _final
+  )
+  SELECT DATE_FORMAT(d, '%Y-%m-%d') AS selected_date,
+         ELT(DAYOFWEEK(d), 'domingo', 'lunes', 'martes', 'miercoles', 'jueves', 'viernes', 'sabado') AS dia
+  FROM dias
+  ORDER BY d;
+END$$
+
+-- the rate of the hotel's season for that room type that covers _fecha and has weekday _dia ticked
+CREATE PROCEDURE obtenerTarifasDia(IN _idp INT, IN _dia VARCHAR(10), IN _fecha DATE, IN _habitacion VARCHAR(100))
+BEGIN
+  SELECT tarifa, adultoAdicional, menorAdicional, juniorAdicional
+  FROM temporadas
+  WHERE idproveedor = _idp AND tipoHabitacion = _habitacion
+    AND _fecha BETWEEN fechaInicio AND fechaFinal
+    AND CASE _dia WHEN 'lunes' THEN lunes WHEN 'martes' THEN martes WHEN 'miercoles' THEN miercoles
+                  WHEN 'jueves' THEN jueves WHEN 'viernes' THEN viernes WHEN 'sabado' THEN sabado
+                  WHEN 'domingo' THEN domingo ELSE 0 END = 1
+  ORDER BY id
+  LIMIT 1;
+END$$
+
+CREATE PROCEDURE obtenerServicioPorProveedor(IN _idp INT)
+BEGIN
+  SELECT id, nombre, precio, cantidad FROM servicios WHERE idproveedor = _idp ORDER BY id;
+END$$
+
+CREATE PROCEDURE nuevaTemporada(IN _fechaInicio DATE, IN _fechaFinal DATE,
+                                IN _lunes BOOLEAN, IN _martes BOOLEAN, IN _miercoles BOOLEAN, IN _jueves BOOLEAN,
+                                IN _viernes BOOLEAN, IN _sabado BOOLEAN, IN _domingo BOOLEAN,
+                                IN _tipoHabitacion VARCHAR(100), IN _adultoAdicional DECIMAL(12,2),
+                                IN _menorAdicional DECIMAL(12,2), IN _juniorAdicional DECIMAL(12,2),
+                                IN _tarifa DECIMAL(12,2), IN _idProveedor INT, IN _send INT)
+BEGIN
+  INSERT INTO temporadas (idproveedor, tipoHabitacion, fechaInicio, fechaFinal, lunes, martes, miercoles,
+                          jueves, viernes, sabado, domingo, adultoAdicional, menorAdicional, juniorAdicional, tarifa)
+  VALUES (_idProveedor, _tipoHabitacion, _fechaInicio, _fechaFinal, _lunes, _martes, _miercoles,
+          _jueves, _viernes, _sabado, _domingo, _adultoAdicional, _menorAdicional, _juniorAdicional, _tarifa);
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor, habitacion)
+  VALUES (_send, 'Tarifas', CONCAT('Nueva temporada del ', DATE_FORMAT(_fechaInicio, '%d/%m/%Y'), ' al ',
+          DATE_FORMAT(_fechaFinal, '%d/%m/%Y')), _idProveedor, _tipoHabitacion);
+END$$
+
+CREATE PROCEDURE editarTemporada(IN _id INT, IN _fechaInicio DATE, IN _fechaFinal DATE,
+                                 IN _lunes BOOLEAN, IN _martes BOOLEAN, IN _miercoles BOOLEAN, IN _jueves BOOLEAN,
+                                 IN _viernes BOOLEAN, IN _sabado BOOLEAN, IN _domingo BOOLEAN,
+                                 IN _tipoHabitacion VARCHAR(100), IN _adultoAdicional DECIMAL(12,2),
+                                 IN _menorAdicional DECIMAL(12,2), IN _juniorAdicional DECIMAL(12,2),
+                                 IN _tarifa DECIMAL(12,2), IN _send INT)
+BEGIN
+  UPDATE temporadas
+  SET fechaInicio = _fechaInicio, fechaFinal = _fechaFinal, lunes = _lunes, martes = _martes,
+      miercoles = _miercoles, jueves = _jueves, viernes = _viernes, sabado = _sabado, domingo = _domingo,
+      tipoHabitacion = _tipoHabitacion, adultoAdicional = _adultoAdicional, menorAdicional = _menorAdicional,
+      juniorAdicional = _juniorAdicional, tarifa = _tarifa
+  WHERE id = _id;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor, habitacion)
+  SELECT _send, 'Tarifas', CONCAT('Temporada editada: del ', DATE_FORMAT(_fechaInicio, '%d/%m/%Y'), ' al ',
+         DATE_FORMAT(_fechaFinal, '%d/%m/%Y')), idproveedor, _tipoHabitacion
+  FROM temporadas WHERE id = _id;
+END$$
+
+CREATE PROCEDURE borrarTemporada(IN _idTemp INT, IN _send INT, IN _idHotel INT, IN _nombreTemp VARCHAR(100))
+BEGIN
+  DELETE FROM temporadas WHERE id = _idTemp;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor, habitacion)
+  VALUES (_send, 'Tarifas', 'Temporada eliminada', _idHotel, _nombreTemp);
+END$$
+
+CREATE PROCEDURE nuevoServicioExtra(IN _nombre VARCHAR(100), IN _precio DECIMAL(12,2), IN _cantidad INT,
+                                    IN _total DECIMAL(12,2), IN _idProveedor INT)
+BEGIN
+  INSERT INTO servicios (idproveedor, nombre, precio, cantidad, total)
+  VALUES (_idProveedor, _nombre, _precio, _cantidad, _total);
+END$$
+
+CREATE PROCEDURE editarServicio(IN _id INT, IN _nombre VARCHAR(100), IN _precio DECIMAL(12,2))
+BEGIN
+  UPDATE servicios SET nombre = _nombre, precio = _precio, total = _precio * cantidad WHERE id = _id;
+END$$
+
+CREATE PROCEDURE borrarServicio(IN _id INT)
+BEGIN
+  DELETE FROM servicios WHERE id = _id;
+END$$
+
 -- ==================================================================== captures
 
 -- ==================================================================== modify and final payment
