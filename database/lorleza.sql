@@ -320,6 +320,152 @@ END$$
 
 -- ==================================================================== suppliers
 
+-- a supplier removed with bajaProveedor (activo = 0) leaves the light, hotel and name lists;
+-- obtenerProveedores and obtenerProveedorPorID still return it, so its captures can be edited
+CREATE PROCEDURE nuevoProveedor(IN _nombre VARCHAR(150), IN _rfc VARCHAR(20), IN _domicilio VARCHAR(250),
+                                IN _cp VARCHAR(10), IN _estado VARCHAR(45), IN _ciudad VARCHAR(45),
+                                IN _observaciones TEXT, IN _tipo VARCHAR(20), IN _dolar INT,
+                                IN _categoria VARCHAR(45), IN _send INT)
+BEGIN
+  DECLARE _id INT;
+  INSERT INTO proveedores (nombre, rfc, domicilio, cp, estado, ciudad, observaciones, tipo, dolar, categoria)
+  VALUES (_nombre, _rfc, _domicilio, _cp, _estado, _ciudad, _observaciones, _tipo, _dolar, _categoria);
+  SET _id = LAST_INSERT_ID();
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor)
+  VALUES (_send, 'Proveedores', 'Nuevo proveedor', _id);
+  -- obtUltimoProveedor, called next on the same connection, reads the supplier's id
+  DO LAST_INSERT_ID(_id);
+END$$
+
+CREATE PROCEDURE obtUltimoProveedor()
+BEGIN
+  SELECT LAST_INSERT_ID() AS idproveedor;
+END$$
+
+CREATE PROCEDURE actualizarProveedor(IN _idp INT, IN _nombre VARCHAR(150), IN _rfc VARCHAR(20),
+                                     IN _domicilio VARCHAR(250), IN _cp VARCHAR(10), IN _estado VARCHAR(45),
+                                     IN _ciudad VARCHAR(45), IN _observaciones TEXT, IN _tipo VARCHAR(20),
+                                     IN _dolar INT, IN _categoria VARCHAR(45), IN _send INT)
+BEGIN
+  UPDATE proveedores
+  SET nombre = _nombre, rfc = _rfc, domicilio = _domicilio, cp = _cp, estado = _estado, ciudad = _ciudad,
+      observaciones = _observaciones, tipo = _tipo, dolar = _dolar, categoria = _categoria
+  WHERE idproveedor = _idp;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor)
+  VALUES (_send, 'Proveedores', 'Proveedor editado', _idp);
+END$$
+
+CREATE PROCEDURE bajaProveedor(IN _idProveedor INT, IN _idUsuario INT, IN _nombreProveedor VARCHAR(150))
+BEGIN
+  UPDATE proveedores SET activo = 0 WHERE idproveedor = _idProveedor;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor)
+  VALUES (_idUsuario, 'Proveedores', CONCAT('Baja del proveedor ', _nombreProveedor), _idProveedor);
+END$$
+
+CREATE PROCEDURE obtenerProveedores()
+BEGIN
+  SELECT idproveedor, nombre, rfc, domicilio, cp, estado, ciudad, observaciones, tipo, dolar, categoria
+  FROM proveedores ORDER BY nombre;
+END$$
+
+CREATE PROCEDURE obtenerProveedorPorID(IN _idProveedor INT)
+BEGIN
+  SELECT idproveedor, nombre, rfc, domicilio, cp, estado, ciudad, observaciones, tipo, dolar, categoria
+  FROM proveedores WHERE idproveedor = _idProveedor;
+END$$
+
+CREATE PROCEDURE obtenerProveedoresLight()
+BEGIN
+  SELECT idproveedor, nombre, estado, ciudad, tipo FROM proveedores WHERE activo = 1 ORDER BY nombre;
+END$$
+
+CREATE PROCEDURE obtenerHoteles()
+BEGIN
+  SELECT idproveedor, nombre, rfc, domicilio, cp, estado, ciudad, observaciones, tipo, dolar
+  FROM proveedores WHERE activo = 1 AND tipo = 'Hotel' ORDER BY nombre;
+END$$
+
+CREATE PROCEDURE nombresProveedores()
+BEGIN
+  SELECT idproveedor, nombre FROM proveedores WHERE activo = 1 ORDER BY nombre;
+END$$
+
+CREATE PROCEDURE nuevoContacto(IN _nombre VARCHAR(100), IN _puesto VARCHAR(100), IN _correo VARCHAR(100),
+                               IN _tel1 VARCHAR(20), IN _tel2 VARCHAR(20), IN _idp INT)
+BEGIN
+  INSERT INTO contactos (idproveedor, nombre, puesto, correo, telefono_fijo, telefono_movil)
+  VALUES (_idp, _nombre, _puesto, _correo, _tel1, _tel2);
+END$$
+
+CREATE PROCEDURE actualizarContacto(IN _idcontacto INT, IN _nombre VARCHAR(100), IN _puesto VARCHAR(100),
+                                    IN _correo VARCHAR(100), IN _telefono_fijo VARCHAR(20),
+                                    IN _telefono_movil VARCHAR(20))
+BEGIN
+  UPDATE contactos
+  SET nombre = _nombre, puesto = _puesto, correo = _correo, telefono_fijo = _telefono_fijo,
+      telefono_movil = _telefono_movil
+  WHERE idcontacto = _idcontacto;
+END$$
+
+CREATE PROCEDURE borrarContacto(IN _id INT)
+BEGIN
+  DELETE FROM contactos WHERE idcontacto = _id;
+END$$
+
+CREATE PROCEDURE obtenerContactosPorId(IN _idp INT)
+BEGIN
+  SELECT idcontacto, nombre, puesto, correo, telefono_fijo, telefono_movil
+  FROM contactos WHERE idproveedor = _idp ORDER BY idcontacto;
+END$$
+
+CREATE PROCEDURE nuevoBanco(IN _razon_social VARCHAR(150), IN _banco VARCHAR(100), IN _cuenta VARCHAR(30),
+                            IN _clabe VARCHAR(30), IN _idp INT)
+BEGIN
+  INSERT INTO bancos (idproveedor, razon_social, banco, cuenta, clabe)
+  VALUES (_idp, _razon_social, _banco, _cuenta, _clabe);
+END$$
+
+CREATE PROCEDURE actualizarBanco(IN _idbanco INT, IN _razon_social VARCHAR(150), IN _banco VARCHAR(100),
+                                 IN _cuenta VARCHAR(30), IN _clabe VARCHAR(30))
+BEGIN
+  UPDATE bancos SET razon_social = _razon_social, banco = _banco, cuenta = _cuenta, clabe = _clabe
+  WHERE idbanco = _idbanco;
+END$$
+
+CREATE PROCEDURE borrarBanco(IN _id INT)
+BEGIN
+  DELETE FROM bancos WHERE idbanco = _id;
+END$$
+
+CREATE PROCEDURE obtenerBancosPorId(IN _id INT)
+BEGIN
+  SELECT idbanco, razon_social, banco, cuenta, clabe FROM bancos WHERE idproveedor = _id ORDER BY idbanco;
+END$$
+
+CREATE PROCEDURE nuevoImpuesto(IN _impuesto VARCHAR(100), IN _porcentaje DECIMAL(10,2), IN _incluido TINYINT(1),
+                               IN _idproveedor INT)
+BEGIN
+  INSERT INTO impuestos (idproveedor, impuesto, porcentaje, incluido)
+  VALUES (_idproveedor, _impuesto, _porcentaje, _incluido);
+END$$
+
+CREATE PROCEDURE actualizarImpuesto(IN _idimpuesto INT, IN _impuesto VARCHAR(100), IN _porcentaje DECIMAL(10,2),
+                                    IN _incluido TINYINT(1))
+BEGIN
+  UPDATE impuestos SET impuesto = _impuesto, porcentaje = _porcentaje, incluido = _incluido
+  WHERE idimpuesto = _idimpuesto;
+END$$
+
+CREATE PROCEDURE borrarImpuesto(IN _id INT)
+BEGIN
+  DELETE FROM impuestos WHERE idimpuesto = _id;
+END$$
+
+CREATE PROCEDURE obtenerImpuestosPorId(IN _idp INT)
+BEGIN
+  SELECT idimpuesto, impuesto, porcentaje, incluido FROM impuestos WHERE idproveedor = _idp ORDER BY idimpuesto;
+END$$
+
 -- ==================================================================== rates
 
 -- ==================================================================== captures

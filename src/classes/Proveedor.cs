@@ -145,6 +145,11 @@ namespace Lorleza.classes
             // never deleted from the database here.
             ActualizarContantos();
             ActualizarImpuestos();
+            //si se cargo un contrato se registra, como al crear el proveedor
+            if (Contrato != null)
+            {
+                RegistrarContrato(Contrato);
+            }
             MessageBox.Show("Proveedor actualizado con exito");
         }
 
