@@ -312,9 +312,144 @@ BEGIN
   VALUES (_send, 'Usuarios', 'Nuevo usuario', LAST_INSERT_ID());
 END$$
 
+CREATE PROCEDURE obtenerUsuario(IN _usuario VARCHAR(45))
+BEGIN
+  SELECT id, nombre, usuario FROM usuarios WHERE usuario = _usuario;
+END$$
+
+CREATE PROCEDURE obtenerNombreUsuario(IN _usuario VARCHAR(45))
+BEGIN
+  SELECT nombre FROM usuarios WHERE usuario = _usuario;
+END$$
+
+-- active users only: a removed user leaves the list
+CREATE PROCEDURE obtenerListaUsuarios()
+BEGIN
+  SELECT id, usuario, nombre, permiso_nivel FROM usuarios WHERE activo = 1 ORDER BY id;
+END$$
+
+CREATE PROCEDURE actualizarNombreUsuario(IN _uid INT, IN _nombre VARCHAR(255), IN _sendid INT)
+BEGIN
+  UPDATE usuarios SET nombre = _nombre WHERE id = _uid;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_sendid, 'Usuarios', CONCAT('Cambio de nombre a ', _nombre), _uid);
+END$$
+
+CREATE PROCEDURE actualizarContrasenaUsuario(IN _uid INT, IN _pass VARCHAR(64), IN _sendid INT)
+BEGIN
+  UPDATE usuarios SET pass = _pass WHERE id = _uid;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_sendid, 'Usuarios', 'Cambio de contraseña', _uid);
+END$$
+
+CREATE PROCEDURE actualizarAliasUsuario(IN _id INT, IN _alias VARCHAR(45), IN _send INT)
+BEGIN
+  UPDATE usuarios SET usuario = _alias WHERE id = _id;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_send, 'Usuarios', CONCAT('Cambio de alias a ', _alias), _id);
+END$$
+
+CREATE PROCEDURE actualizarPermisoUsuario(IN _id INT, IN _permiso INT, IN _send INT)
+BEGIN
+  UPDATE usuarios SET permiso_nivel = _permiso WHERE id = _id;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_send, 'Usuarios', CONCAT('Cambio de permiso a ', _permiso), _id);
+END$$
+
+-- a soft delete: captures keep their seller
+CREATE PROCEDURE borrarUsuairo(IN _id INT, IN _send INT)
+BEGIN
+  UPDATE usuarios SET activo = 0 WHERE id = _id;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_send, 'Usuarios', 'Baja de usuario', _id);
+END$$
+
 -- ==================================================================== formats
 
+CREATE PROCEDURE obtenerTitulos()
+BEGIN
+  SELECT valor FROM configuracion WHERE grupo = 'titulo' ORDER BY id;
+END$$
+
+CREATE PROCEDURE actualizarTitulos(IN _empresa VARCHAR(255), IN _subtitulo VARCHAR(255), IN _direccion VARCHAR(255),
+                                   IN _delegacion VARCHAR(255), IN _zona VARCHAR(255), IN _telefono VARCHAR(255))
+BEGIN
+  UPDATE configuracion
+  SET valor = CASE clave WHEN 'empresa' THEN _empresa WHEN 'subtitulo' THEN _subtitulo
+                         WHEN 'direccion' THEN _direccion WHEN 'delegacion' THEN _delegacion
+                         WHEN 'zona' THEN _zona ELSE _telefono END
+  WHERE grupo = 'titulo';
+END$$
+
+CREATE PROCEDURE obtenerComisiones()
+BEGIN
+  SELECT valor FROM configuracion WHERE grupo = 'comision' ORDER BY id;
+END$$
+
+CREATE PROCEDURE actualizarComisiones(IN _debito VARCHAR(255), IN _credito VARCHAR(255),
+                                      IN _3meses VARCHAR(255), IN _6meses VARCHAR(255))
+BEGIN
+  UPDATE configuracion
+  SET valor = CASE clave WHEN 'debito' THEN _debito WHEN 'credito' THEN _credito
+                         WHEN '3meses' THEN _3meses ELSE _6meses END
+  WHERE grupo = 'comision';
+END$$
+
 -- ==================================================================== activity log
+
+-- usuario is the acting user's name; referencia is the folio (Capturas), the client's name
+-- (Cliente), else the referenced user, the room type of a season or the supplier's name
+CREATE PROCEDURE count_bitacoras()
+BEGIN
+  SELECT COUNT(*) AS num FROM bitacora;
+END$$
+
+CREATE PROCEDURE pagina_bitacoras(IN _limit INT, IN _offset INT)
+BEGIN
+  SELECT IFNULL(u.nombre, '') AS usuario, b.descripcion, b.tipo,
+         CASE b.tipo WHEN 'Capturas' THEN IFNULL(b.idcaptura, '') WHEN 'Cliente' THEN IFNULL(c.nombre, '')
+              ELSE COALESCE(r.nombre, NULLIF(b.habitacion, ''), p.nombre, '') END AS referencia,
+         b.fecha
+  FROM bitacora b
+  LEFT JOIN usuarios u ON u.id = b.idusuario
+  LEFT JOIN usuarios r ON r.id = b.idusuario_ref
+  LEFT JOIN proveedores p ON p.idproveedor = b.idproveedor
+  LEFT JOIN clientes c ON c.matricula = b.idcliente
+  ORDER BY b.fecha DESC, b.idbitacora DESC
+  LIMIT _limit OFFSET _offset;
+END$$
+
+-- _final is exclusive; _busqueda matches the user's name or alias
+CREATE PROCEDURE busqueda_bitacoras(IN _busqueda VARCHAR(255), IN _inicio DATETIME, IN _final DATETIME)
+BEGIN
+  SELECT IFNULL(u.nombre, '') AS usuario, b.descripcion, b.tipo,
+         CASE b.tipo WHEN 'Capturas' THEN IFNULL(b.idcaptura, '') WHEN 'Cliente' THEN IFNULL(c.nombre, '')
+              ELSE COALESCE(r.nombre, NULLIF(b.habitacion, ''), p.nombre, '') END AS referencia,
+         b.fecha
+  FROM bitacora b
+  LEFT JOIN usuarios u ON u.id = b.idusuario
+  LEFT JOIN usuarios r ON r.id = b.idusuario_ref
+  LEFT JOIN proveedores p ON p.idproveedor = b.idproveedor
+  LEFT JOIN clientes c ON c.matricula = b.idcliente
+  WHERE b.fecha >= _inicio AND b.fecha < _final
+    AND (IFNULL(u.nombre, '') LIKE CONCAT('%', _busqueda, '%') OR u.usuario LIKE CONCAT('%', _busqueda, '%'))
+  ORDER BY b.fecha DESC, b.idbitacora DESC;
+END$$
+
+-- for the old page, which picks the reference itself
+CREATE PROCEDURE obtenerBitacoras()
+BEGIN
+  SELECT IFNULL(u.nombre, '') AS usuario, b.descripcion, b.tipo,
+         IFNULL(p.nombre, '') AS proveedor, IFNULL(b.habitacion, '') AS habitacion,
+         IFNULL(r.nombre, '') AS usref, IFNULL(b.idcaptura, '') AS referencia,
+         IFNULL(c.nombre, '') AS nombreCliente, b.fecha
+  FROM bitacora b
+  LEFT JOIN usuarios u ON u.id = b.idusuario
+  LEFT JOIN usuarios r ON r.id = b.idusuario_ref
+  LEFT JOIN proveedores p ON p.idproveedor = b.idproveedor
+  LEFT JOIN clientes c ON c.matricula = b.idcliente
+  ORDER BY b.fecha DESC, b.idbitacora DESC;
+END$$
 
 -- ==================================================================== clients
 

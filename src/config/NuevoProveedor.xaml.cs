@@ -248,6 +248,7 @@ namespace Lorleza.config
                                 i.Borrar();
                             }
                         }
+                        GetParents.GetParent<PopUp>(this).SetInitPage();
                         GetParents.GetParent<Window>(this).Close();
                     }
                     catch
