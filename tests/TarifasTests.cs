@@ -2,25 +2,14 @@ using System;
 using System.Linq;
 using Lorleza.classes;
 using Lorleza.classes.funciones;
-using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace Lorleza.Tests
 {
     public class TarifasTests
     {
-        /// <summary>Stand-in for the suppliers' helper: inserts a bare supplier of type Hotel and returns its id.</summary>
-        public static int Hotel()
-        {
-            using (var con = new MySqlConnection(ConnectionString.GetString()))
-            {
-                con.Open();
-                var cmd = new MySqlCommand("INSERT INTO proveedores (nombre, tipo) VALUES (@nombre, 'Hotel')", con);
-                cmd.Parameters.AddWithValue("@nombre", "Hotel " + Db.Nuevo());
-                cmd.ExecuteNonQuery();
-                return (int)cmd.LastInsertedId;
-            }
-        }
+        /// <summary>A hotel supplier created as Configuración > Agregar proveedor does.</summary>
+        public static int Hotel() => ProveedoresTests.Crear("Hotel");
 
         /// <summary>The season fields NuevaTarifa passes to nuevaTemporada and editarTemporada, with their C# types.</summary>
         private static (string, object)[] Campos(Temporada t) => new (string, object)[]
