@@ -22,33 +22,25 @@ namespace Lorleza.Tests
         /// <summary>A client registered as the client step does, with a credit balance.</summary>
         public static Cliente NuevoCliente(decimal saldoAFavor = 0)
         {
-            var c = new Cliente
-            {
-                Matricula = Db.Nuevo().ToString(), Nombre = "Cliente " + Db.Nuevo(), Adscripcion = "", Direccion = "",
-                Telefono = "", Celular = "", CodigoPostal = "", Estado = "", Ciudad = "", Correo = "", CorreoExtra = "", Comentarios = ""
-            };
-            Assert.True(c.GuardarNuevoCliente(Vendedor));
+            var c = ClientesTests.CrearCliente("Cliente " + Db.Nuevo(), Vendedor);
             if (saldoAFavor != 0)
                 GuardarDatos.ActualizarSaldoAFavor(c.Matricula, c.SaldoAFavor = saldoAFavor);
             return c;
         }
 
-        /// <summary>A supplier of the given type; a hotel gets a "Doble" season at 1000 a night
-        /// (+100 per adult) covering every day from yesterday to 60 days ahead.</summary>
+        /// <summary>A supplier of the given type as the service step loads it; a hotel gets a
+        /// "Doble" season at 1000 a night (+100 per adult) every day from yesterday to 60 days ahead.</summary>
         public static Proveedor NuevoProveedor(string tipo)
         {
-            var p = new Proveedor
-            {
-                Nombre = tipo + " " + Db.Nuevo(), Rfc = "", Direccion = "", CodigoPostal = "", Estado = "", Ciudad = "",
-                Observaciones = "", Tipo = tipo, Categoria = tipo == "Hotel" ? "3 Estrellas" : null
-            };
-            Assert.True(p.CrearProveedor(0));
+            int id = ProveedoresTests.Crear(tipo);
             if (tipo == "Hotel")
-                Db.Sp("nuevaTemporada", ("_fechaInicio", DateTime.Today.AddDays(-1)), ("_fechaFinal", DateTime.Today.AddDays(60)),
-                    ("_lunes", true), ("_martes", true), ("_miercoles", true), ("_jueves", true), ("_viernes", true),
-                    ("_sabado", true), ("_domingo", true), ("_tipoHabitacion", "Doble"), ("_adultoAdicional", 100m),
-                    ("_menorAdicional", 50m), ("_juniorAdicional", 0m), ("_tarifa", 1000m), ("_idProveedor", p.Id), ("_send", 0));
-            return p;
+                TarifasTests.NuevaTemporada(id, new Temporada
+                {
+                    TipoHabitacion = "Doble", FechaInicio = DateTime.Today.AddDays(-1), FechaFinal = DateTime.Today.AddDays(60),
+                    Lunes = true, Martes = true, Miercoles = true, Jueves = true, Viernes = true, Sabado = true, Domingo = true,
+                    Tarifa = 1000, AdultoAdicional = 100, MenorAdicional = 50, Id = -1
+                }, 0);
+            return ObtenerDatos.ObtenerProveedorUnico(id);
         }
 
         /// <summary>
