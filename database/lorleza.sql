@@ -312,17 +312,664 @@ BEGIN
   VALUES (_send, 'Usuarios', 'Nuevo usuario', LAST_INSERT_ID());
 END$$
 
+CREATE PROCEDURE obtenerUsuario(IN _usuario VARCHAR(45))
+BEGIN
+  SELECT id, nombre, usuario FROM usuarios WHERE usuario = _usuario;
+END$$
+
+CREATE PROCEDURE obtenerNombreUsuario(IN _usuario VARCHAR(45))
+BEGIN
+  SELECT nombre FROM usuarios WHERE usuario = _usuario;
+END$$
+
+-- active users only: a removed user leaves the list
+CREATE PROCEDURE obtenerListaUsuarios()
+BEGIN
+  SELECT id, usuario, nombre, permiso_nivel FROM usuarios WHERE activo = 1 ORDER BY id;
+END$$
+
+CREATE PROCEDURE actualizarNombreUsuario(IN _uid INT, IN _nombre VARCHAR(255), IN _sendid INT)
+BEGIN
+  UPDATE usuarios SET nombre = _nombre WHERE id = _uid;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_sendid, 'Usuarios', CONCAT('Cambio de nombre a ', _nombre), _uid);
+END$$
+
+CREATE PROCEDURE actualizarContrasenaUsuario(IN _uid INT, IN _pass VARCHAR(64), IN _sendid INT)
+BEGIN
+  UPDATE usuarios SET pass = _pass WHERE id = _uid;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_sendid, 'Usuarios', 'Cambio de contraseña', _uid);
+END$$
+
+CREATE PROCEDURE actualizarAliasUsuario(IN _id INT, IN _alias VARCHAR(45), IN _send INT)
+BEGIN
+  UPDATE usuarios SET usuario = _alias WHERE id = _id;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_send, 'Usuarios', CONCAT('Cambio de alias a ', _alias), _id);
+END$$
+
+CREATE PROCEDURE actualizarPermisoUsuario(IN _id INT, IN _permiso INT, IN _send INT)
+BEGIN
+  UPDATE usuarios SET permiso_nivel = _permiso WHERE id = _id;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_send, 'Usuarios', CONCAT('Cambio de permiso a ', _permiso), _id);
+END$$
+
+-- a soft delete: captures keep their seller
+CREATE PROCEDURE borrarUsuairo(IN _id INT, IN _send INT)
+BEGIN
+  UPDATE usuarios SET activo = 0 WHERE id = _id;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idusuario_ref)
+  VALUES (_send, 'Usuarios', 'Baja de usuario', _id);
+END$$
+
 -- ==================================================================== formats
+
+CREATE PROCEDURE obtenerTitulos()
+BEGIN
+  SELECT valor FROM configuracion WHERE grupo = 'titulo' ORDER BY id;
+END$$
+
+CREATE PROCEDURE actualizarTitulos(IN _empresa VARCHAR(255), IN _subtitulo VARCHAR(255), IN _direccion VARCHAR(255),
+                                   IN _delegacion VARCHAR(255), IN _zona VARCHAR(255), IN _telefono VARCHAR(255))
+BEGIN
+  UPDATE configuracion
+  SET valor = CASE clave WHEN 'empresa' THEN _empresa WHEN 'subtitulo' THEN _subtitulo
+                         WHEN 'direccion' THEN _direccion WHEN 'delegacion' THEN _delegacion
+                         WHEN 'zona' THEN _zona ELSE _telefono END
+  WHERE grupo = 'titulo';
+END$$
+
+CREATE PROCEDURE obtenerComisiones()
+BEGIN
+  SELECT valor FROM configuracion WHERE grupo = 'comision' ORDER BY id;
+END$$
+
+CREATE PROCEDURE actualizarComisiones(IN _debito VARCHAR(255), IN _credito VARCHAR(255),
+                                      IN _3meses VARCHAR(255), IN _6meses VARCHAR(255))
+BEGIN
+  UPDATE configuracion
+  SET valor = CASE clave WHEN 'debito' THEN _debito WHEN 'credito' THEN _credito
+                         WHEN '3meses' THEN _3meses ELSE _6meses END
+  WHERE grupo = 'comision';
+END$$
 
 -- ==================================================================== activity log
 
+-- usuario is the acting user's name; referencia is the folio (Capturas), the client's name
+-- (Cliente), else the referenced user, the room type of a season or the supplier's name
+CREATE PROCEDURE count_bitacoras()
+BEGIN
+  SELECT COUNT(*) AS num FROM bitacora;
+END$$
+
+CREATE PROCEDURE pagina_bitacoras(IN _limit INT, IN _offset INT)
+BEGIN
+  SELECT IFNULL(u.nombre, '') AS usuario, b.descripcion, b.tipo,
+         CASE b.tipo WHEN 'Capturas' THEN IFNULL(b.idcaptura, '') WHEN 'Cliente' THEN IFNULL(c.nombre, '')
+              ELSE COALESCE(r.nombre, NULLIF(b.habitacion, ''), p.nombre, '') END AS referencia,
+         b.fecha
+  FROM bitacora b
+  LEFT JOIN usuarios u ON u.id = b.idusuario
+  LEFT JOIN usuarios r ON r.id = b.idusuario_ref
+  LEFT JOIN proveedores p ON p.idproveedor = b.idproveedor
+  LEFT JOIN clientes c ON c.matricula = b.idcliente
+  ORDER BY b.fecha DESC, b.idbitacora DESC
+  LIMIT _limit OFFSET _offset;
+END$$
+
+-- _final is exclusive; _busqueda matches the user's name or alias
+CREATE PROCEDURE busqueda_bitacoras(IN _busqueda VARCHAR(255), IN _inicio DATETIME, IN _final DATETIME)
+BEGIN
+  SELECT IFNULL(u.nombre, '') AS usuario, b.descripcion, b.tipo,
+         CASE b.tipo WHEN 'Capturas' THEN IFNULL(b.idcaptura, '') WHEN 'Cliente' THEN IFNULL(c.nombre, '')
+              ELSE COALESCE(r.nombre, NULLIF(b.habitacion, ''), p.nombre, '') END AS referencia,
+         b.fecha
+  FROM bitacora b
+  LEFT JOIN usuarios u ON u.id = b.idusuario
+  LEFT JOIN usuarios r ON r.id = b.idusuario_ref
+  LEFT JOIN proveedores p ON p.idproveedor = b.idproveedor
+  LEFT JOIN clientes c ON c.matricula = b.idcliente
+  WHERE b.fecha >= _inicio AND b.fecha < _final
+    AND (IFNULL(u.nombre, '') LIKE CONCAT('%', _busqueda, '%') OR u.usuario LIKE CONCAT('%', _busqueda, '%'))
+  ORDER BY b.fecha DESC, b.idbitacora DESC;
+END$$
+
+-- for the old page, which picks the reference itself
+CREATE PROCEDURE obtenerBitacoras()
+BEGIN
+  SELECT IFNULL(u.nombre, '') AS usuario, b.descripcion, b.tipo,
+         IFNULL(p.nombre, '') AS proveedor, IFNULL(b.habitacion, '') AS habitacion,
+         IFNULL(r.nombre, '') AS usref, IFNULL(b.idcaptura, '') AS referencia,
+         IFNULL(c.nombre, '') AS nombreCliente, b.fecha
+  FROM bitacora b
+  LEFT JOIN usuarios u ON u.id = b.idusuario
+  LEFT JOIN usuarios r ON r.id = b.idusuario_ref
+  LEFT JOIN proveedores p ON p.idproveedor = b.idproveedor
+  LEFT JOIN clientes c ON c.matricula = b.idcliente
+  ORDER BY b.fecha DESC, b.idbitacora DESC;
+END$$
+
 -- ==================================================================== clients
+
+-- the client columns every search returns; the balance comes back as cantidad (never NULL)
+CREATE PROCEDURE buscarClientePorMatricula(IN _matricula INT)
+BEGIN
+  SELECT matricula, adscripcion, nombre, direccion, telefono, celular, codigo, estado, ciudad,
+         correo, correo_extra, comentarios, saldo_a_favor AS cantidad
+  FROM clientes
+  WHERE matricula = _matricula;
+END$$
+
+CREATE PROCEDURE buscarClientePorNombre(IN _nombre VARCHAR(100))
+BEGIN
+  SELECT matricula, adscripcion, nombre, direccion, telefono, celular, codigo, estado, ciudad,
+         correo, correo_extra, comentarios, saldo_a_favor AS cantidad
+  FROM clientes
+  WHERE nombre LIKE CONCAT('%', _nombre, '%')
+  ORDER BY nombre, matricula;
+END$$
+
+CREATE PROCEDURE buscarClientes()
+BEGIN
+  SELECT matricula, adscripcion, nombre, direccion, telefono, celular, codigo, estado, ciudad,
+         correo, correo_extra, comentarios
+  FROM clientes
+  ORDER BY nombre, matricula;
+END$$
+
+-- a duplicate matricula fails on the primary key; the log entry is written by agregarClienteBitacora
+CREATE PROCEDURE nuevoCliente(IN _matricula INT, IN _adscripcion VARCHAR(45), IN _nombre VARCHAR(100),
+                              IN _direccion VARCHAR(250), IN _telefono VARCHAR(14), IN _celular VARCHAR(45),
+                              IN _codigo VARCHAR(5), IN _estado VARCHAR(45), IN _ciudad VARCHAR(45),
+                              IN _correo VARCHAR(100), IN _correo_extra VARCHAR(100), IN _comentarios TEXT)
+BEGIN
+  INSERT INTO clientes (matricula, adscripcion, nombre, direccion, telefono, celular, codigo, estado,
+                        ciudad, correo, correo_extra, comentarios, saldo_a_favor)
+  VALUES (_matricula, _adscripcion, _nombre, _direccion, _telefono, _celular, _codigo, _estado,
+          _ciudad, _correo, _correo_extra, _comentarios, 0);
+END$$
+
+-- the actor comes as an alias
+CREATE PROCEDURE agregarClienteBitacora(IN _usuario VARCHAR(45), IN _matricula INT)
+BEGIN
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcliente)
+  VALUES ((SELECT id FROM usuarios WHERE usuario = _usuario), 'Cliente', 'Nuevo cliente', _matricula);
+END$$
+
+-- every field but the balance is overwritten
+CREATE PROCEDURE editarCliente(IN _matricula INT, IN _adscripcion VARCHAR(45), IN _nombre VARCHAR(100),
+                               IN _direccion VARCHAR(250), IN _telefono VARCHAR(14), IN _celular VARCHAR(45),
+                               IN _codigo VARCHAR(5), IN _estado VARCHAR(45), IN _ciudad VARCHAR(45),
+                               IN _correo VARCHAR(100), IN _correo_extra VARCHAR(100), IN _comentarios TEXT)
+BEGIN
+  UPDATE clientes
+  SET adscripcion = _adscripcion, nombre = _nombre, direccion = _direccion, telefono = _telefono,
+      celular = _celular, codigo = _codigo, estado = _estado, ciudad = _ciudad, correo = _correo,
+      correo_extra = _correo_extra, comentarios = _comentarios
+  WHERE matricula = _matricula;
+END$$
+
+-- the alias is NULL when the client is edited from inside a capture: the actor is then NULL
+CREATE PROCEDURE editarClienteBitacora(IN _usuario VARCHAR(45), IN _matricula INT)
+BEGIN
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcliente)
+  VALUES ((SELECT id FROM usuarios WHERE usuario = _usuario), 'Cliente', 'Cliente editado', _matricula);
+END$$
+
+-- captures and log entries follow through their ON UPDATE CASCADE keys; a taken matricula fails
+CREATE PROCEDURE cliente_update_matricula(IN _actual INT, IN _nuevo INT)
+BEGIN
+  UPDATE clientes SET matricula = _nuevo WHERE matricula = _actual;
+END$$
+
+-- sets the balance to _cantidad (the balance left after a capture's "Saldo a favor" payments)
+CREATE PROCEDURE actualizarSaldoAFavor(IN _idcliente INT, IN _cantidad DECIMAL(12,2))
+BEGIN
+  UPDATE clientes SET saldo_a_favor = _cantidad WHERE matricula = _idcliente;
+END$$
 
 -- ==================================================================== suppliers
 
+-- a supplier removed with bajaProveedor (activo = 0) leaves the light, hotel and name lists;
+-- obtenerProveedores and obtenerProveedorPorID still return it, so its captures can be edited
+CREATE PROCEDURE nuevoProveedor(IN _nombre VARCHAR(150), IN _rfc VARCHAR(20), IN _domicilio VARCHAR(250),
+                                IN _cp VARCHAR(10), IN _estado VARCHAR(45), IN _ciudad VARCHAR(45),
+                                IN _observaciones TEXT, IN _tipo VARCHAR(20), IN _dolar INT,
+                                IN _categoria VARCHAR(45), IN _send INT)
+BEGIN
+  DECLARE _id INT;
+  INSERT INTO proveedores (nombre, rfc, domicilio, cp, estado, ciudad, observaciones, tipo, dolar, categoria)
+  VALUES (_nombre, _rfc, _domicilio, _cp, _estado, _ciudad, _observaciones, _tipo, _dolar, _categoria);
+  SET _id = LAST_INSERT_ID();
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor)
+  VALUES (_send, 'Proveedores', 'Nuevo proveedor', _id);
+  -- obtUltimoProveedor, called next on the same connection, reads the supplier's id
+  DO LAST_INSERT_ID(_id);
+END$$
+
+CREATE PROCEDURE obtUltimoProveedor()
+BEGIN
+  SELECT LAST_INSERT_ID() AS idproveedor;
+END$$
+
+CREATE PROCEDURE actualizarProveedor(IN _idp INT, IN _nombre VARCHAR(150), IN _rfc VARCHAR(20),
+                                     IN _domicilio VARCHAR(250), IN _cp VARCHAR(10), IN _estado VARCHAR(45),
+                                     IN _ciudad VARCHAR(45), IN _observaciones TEXT, IN _tipo VARCHAR(20),
+                                     IN _dolar INT, IN _categoria VARCHAR(45), IN _send INT)
+BEGIN
+  UPDATE proveedores
+  SET nombre = _nombre, rfc = _rfc, domicilio = _domicilio, cp = _cp, estado = _estado, ciudad = _ciudad,
+      observaciones = _observaciones, tipo = _tipo, dolar = _dolar, categoria = _categoria
+  WHERE idproveedor = _idp;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor)
+  VALUES (_send, 'Proveedores', 'Proveedor editado', _idp);
+END$$
+
+CREATE PROCEDURE bajaProveedor(IN _idProveedor INT, IN _idUsuario INT, IN _nombreProveedor VARCHAR(150))
+BEGIN
+  UPDATE proveedores SET activo = 0 WHERE idproveedor = _idProveedor;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor)
+  VALUES (_idUsuario, 'Proveedores', CONCAT('Baja del proveedor ', _nombreProveedor), _idProveedor);
+END$$
+
+CREATE PROCEDURE obtenerProveedores()
+BEGIN
+  SELECT idproveedor, nombre, rfc, domicilio, cp, estado, ciudad, observaciones, tipo, dolar, categoria
+  FROM proveedores ORDER BY nombre;
+END$$
+
+CREATE PROCEDURE obtenerProveedorPorID(IN _idProveedor INT)
+BEGIN
+  SELECT idproveedor, nombre, rfc, domicilio, cp, estado, ciudad, observaciones, tipo, dolar, categoria
+  FROM proveedores WHERE idproveedor = _idProveedor;
+END$$
+
+CREATE PROCEDURE obtenerProveedoresLight()
+BEGIN
+  SELECT idproveedor, nombre, estado, ciudad, tipo FROM proveedores WHERE activo = 1 ORDER BY nombre;
+END$$
+
+CREATE PROCEDURE obtenerHoteles()
+BEGIN
+  SELECT idproveedor, nombre, rfc, domicilio, cp, estado, ciudad, observaciones, tipo, dolar
+  FROM proveedores WHERE activo = 1 AND tipo = 'Hotel' ORDER BY nombre;
+END$$
+
+CREATE PROCEDURE nombresProveedores()
+BEGIN
+  SELECT idproveedor, nombre FROM proveedores WHERE activo = 1 ORDER BY nombre;
+END$$
+
+CREATE PROCEDURE nuevoContacto(IN _nombre VARCHAR(100), IN _puesto VARCHAR(100), IN _correo VARCHAR(100),
+                               IN _tel1 VARCHAR(20), IN _tel2 VARCHAR(20), IN _idp INT)
+BEGIN
+  INSERT INTO contactos (idproveedor, nombre, puesto, correo, telefono_fijo, telefono_movil)
+  VALUES (_idp, _nombre, _puesto, _correo, _tel1, _tel2);
+END$$
+
+CREATE PROCEDURE actualizarContacto(IN _idcontacto INT, IN _nombre VARCHAR(100), IN _puesto VARCHAR(100),
+                                    IN _correo VARCHAR(100), IN _telefono_fijo VARCHAR(20),
+                                    IN _telefono_movil VARCHAR(20))
+BEGIN
+  UPDATE contactos
+  SET nombre = _nombre, puesto = _puesto, correo = _correo, telefono_fijo = _telefono_fijo,
+      telefono_movil = _telefono_movil
+  WHERE idcontacto = _idcontacto;
+END$$
+
+CREATE PROCEDURE borrarContacto(IN _id INT)
+BEGIN
+  DELETE FROM contactos WHERE idcontacto = _id;
+END$$
+
+CREATE PROCEDURE obtenerContactosPorId(IN _idp INT)
+BEGIN
+  SELECT idcontacto, nombre, puesto, correo, telefono_fijo, telefono_movil
+  FROM contactos WHERE idproveedor = _idp ORDER BY idcontacto;
+END$$
+
+CREATE PROCEDURE nuevoBanco(IN _razon_social VARCHAR(150), IN _banco VARCHAR(100), IN _cuenta VARCHAR(30),
+                            IN _clabe VARCHAR(30), IN _idp INT)
+BEGIN
+  INSERT INTO bancos (idproveedor, razon_social, banco, cuenta, clabe)
+  VALUES (_idp, _razon_social, _banco, _cuenta, _clabe);
+END$$
+
+CREATE PROCEDURE actualizarBanco(IN _idbanco INT, IN _razon_social VARCHAR(150), IN _banco VARCHAR(100),
+                                 IN _cuenta VARCHAR(30), IN _clabe VARCHAR(30))
+BEGIN
+  UPDATE bancos SET razon_social = _razon_social, banco = _banco, cuenta = _cuenta, clabe = _clabe
+  WHERE idbanco = _idbanco;
+END$$
+
+CREATE PROCEDURE borrarBanco(IN _id INT)
+BEGIN
+  DELETE FROM bancos WHERE idbanco = _id;
+END$$
+
+CREATE PROCEDURE obtenerBancosPorId(IN _id INT)
+BEGIN
+  SELECT idbanco, razon_social, banco, cuenta, clabe FROM bancos WHERE idproveedor = _id ORDER BY idbanco;
+END$$
+
+CREATE PROCEDURE nuevoImpuesto(IN _impuesto VARCHAR(100), IN _porcentaje DECIMAL(10,2), IN _incluido TINYINT(1),
+                               IN _idproveedor INT)
+BEGIN
+  INSERT INTO impuestos (idproveedor, impuesto, porcentaje, incluido)
+  VALUES (_idproveedor, _impuesto, _porcentaje, _incluido);
+END$$
+
+CREATE PROCEDURE actualizarImpuesto(IN _idimpuesto INT, IN _impuesto VARCHAR(100), IN _porcentaje DECIMAL(10,2),
+                                    IN _incluido TINYINT(1))
+BEGIN
+  UPDATE impuestos SET impuesto = _impuesto, porcentaje = _porcentaje, incluido = _incluido
+  WHERE idimpuesto = _idimpuesto;
+END$$
+
+CREATE PROCEDURE borrarImpuesto(IN _id INT)
+BEGIN
+  DELETE FROM impuestos WHERE idimpuesto = _id;
+END$$
+
+CREATE PROCEDURE obtenerImpuestosPorId(IN _idp INT)
+BEGIN
+  SELECT idimpuesto, impuesto, porcentaje, incluido FROM impuestos WHERE idproveedor = _idp ORDER BY idimpuesto;
+END$$
+
 -- ==================================================================== rates
 
+-- all seasons of a hotel; the reader casts the columns straight to DateTime, decimal and int
+CREATE PROCEDURE obtenerTemporadaPorProveedor(IN _idp INT)
+BEGIN
+  SELECT id, fechaInicio, fechaFinal, lunes, martes, miercoles, jueves, viernes, sabado, domingo,
+         tipoHabitacion, adultoAdicional, menorAdicional, juniorAdicional, tarifa
+  FROM temporadas
+  WHERE idproveedor = _idp
+  ORDER BY tipoHabitacion, fechaInicio, id;
+END$$
+
+-- room types of a hotel (all of its seasons, so a capture being modified still finds its room)
+CREATE PROCEDURE obtenerTiposDisponibles(IN _idp INT)
+BEGIN
+  SELECT DISTINCT tipoHabitacion FROM temporadas WHERE idproveedor = _idp ORDER BY tipoHabitacion;
+END$$
+
+-- one row per day from _inicio to _final inclusive: selected_date as 'yyyy-mm-dd' text and dia,
+-- the weekday name obtenerTarifasDia takes
+CREATE PROCEDURE intervalo_dias(IN _inicio DATE, IN _final DATE)
+BEGIN
+  WITH RECURSIVE dias (d) AS (
+    SELECT _inicio
+    UNION ALL
+    SELECT d + INTERVAL 1 DAY FROM dias WHERE d < _final
+  )
+  SELECT DATE_FORMAT(d, '%Y-%m-%d') AS selected_date,
+         ELT(DAYOFWEEK(d), 'domingo', 'lunes', 'martes', 'miercoles', 'jueves', 'viernes', 'sabado') AS dia
+  FROM dias
+  ORDER BY d;
+END$$
+
+-- the rate of the hotel's season for that room type that covers _fecha and has weekday _dia ticked
+CREATE PROCEDURE obtenerTarifasDia(IN _idp INT, IN _dia VARCHAR(10), IN _fecha DATE, IN _habitacion VARCHAR(100))
+BEGIN
+  SELECT tarifa, adultoAdicional, menorAdicional, juniorAdicional
+  FROM temporadas
+  WHERE idproveedor = _idp AND tipoHabitacion = _habitacion
+    AND _fecha BETWEEN fechaInicio AND fechaFinal
+    AND CASE _dia WHEN 'lunes' THEN lunes WHEN 'martes' THEN martes WHEN 'miercoles' THEN miercoles
+                  WHEN 'jueves' THEN jueves WHEN 'viernes' THEN viernes WHEN 'sabado' THEN sabado
+                  WHEN 'domingo' THEN domingo ELSE 0 END = 1
+  ORDER BY id
+  LIMIT 1;
+END$$
+
+CREATE PROCEDURE obtenerServicioPorProveedor(IN _idp INT)
+BEGIN
+  SELECT id, nombre, precio, cantidad FROM servicios WHERE idproveedor = _idp ORDER BY id;
+END$$
+
+CREATE PROCEDURE nuevaTemporada(IN _fechaInicio DATE, IN _fechaFinal DATE,
+                                IN _lunes BOOLEAN, IN _martes BOOLEAN, IN _miercoles BOOLEAN, IN _jueves BOOLEAN,
+                                IN _viernes BOOLEAN, IN _sabado BOOLEAN, IN _domingo BOOLEAN,
+                                IN _tipoHabitacion VARCHAR(100), IN _adultoAdicional DECIMAL(12,2),
+                                IN _menorAdicional DECIMAL(12,2), IN _juniorAdicional DECIMAL(12,2),
+                                IN _tarifa DECIMAL(12,2), IN _idProveedor INT, IN _send INT)
+BEGIN
+  INSERT INTO temporadas (idproveedor, tipoHabitacion, fechaInicio, fechaFinal, lunes, martes, miercoles,
+                          jueves, viernes, sabado, domingo, adultoAdicional, menorAdicional, juniorAdicional, tarifa)
+  VALUES (_idProveedor, _tipoHabitacion, _fechaInicio, _fechaFinal, _lunes, _martes, _miercoles,
+          _jueves, _viernes, _sabado, _domingo, _adultoAdicional, _menorAdicional, _juniorAdicional, _tarifa);
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor, habitacion)
+  VALUES (_send, 'Tarifas', CONCAT('Nueva temporada del ', DATE_FORMAT(_fechaInicio, '%d/%m/%Y'), ' al ',
+          DATE_FORMAT(_fechaFinal, '%d/%m/%Y')), _idProveedor, _tipoHabitacion);
+END$$
+
+CREATE PROCEDURE editarTemporada(IN _id INT, IN _fechaInicio DATE, IN _fechaFinal DATE,
+                                 IN _lunes BOOLEAN, IN _martes BOOLEAN, IN _miercoles BOOLEAN, IN _jueves BOOLEAN,
+                                 IN _viernes BOOLEAN, IN _sabado BOOLEAN, IN _domingo BOOLEAN,
+                                 IN _tipoHabitacion VARCHAR(100), IN _adultoAdicional DECIMAL(12,2),
+                                 IN _menorAdicional DECIMAL(12,2), IN _juniorAdicional DECIMAL(12,2),
+                                 IN _tarifa DECIMAL(12,2), IN _send INT)
+BEGIN
+  UPDATE temporadas
+  SET fechaInicio = _fechaInicio, fechaFinal = _fechaFinal, lunes = _lunes, martes = _martes,
+      miercoles = _miercoles, jueves = _jueves, viernes = _viernes, sabado = _sabado, domingo = _domingo,
+      tipoHabitacion = _tipoHabitacion, adultoAdicional = _adultoAdicional, menorAdicional = _menorAdicional,
+      juniorAdicional = _juniorAdicional, tarifa = _tarifa
+  WHERE id = _id;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor, habitacion)
+  SELECT _send, 'Tarifas', CONCAT('Temporada editada: del ', DATE_FORMAT(_fechaInicio, '%d/%m/%Y'), ' al ',
+         DATE_FORMAT(_fechaFinal, '%d/%m/%Y')), idproveedor, _tipoHabitacion
+  FROM temporadas WHERE id = _id;
+END$$
+
+CREATE PROCEDURE borrarTemporada(IN _idTemp INT, IN _send INT, IN _idHotel INT, IN _nombreTemp VARCHAR(100))
+BEGIN
+  DELETE FROM temporadas WHERE id = _idTemp;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor, habitacion)
+  VALUES (_send, 'Tarifas', 'Temporada eliminada', _idHotel, _nombreTemp);
+END$$
+
+CREATE PROCEDURE nuevoServicioExtra(IN _nombre VARCHAR(100), IN _precio DECIMAL(12,2), IN _cantidad INT,
+                                    IN _total DECIMAL(12,2), IN _idProveedor INT)
+BEGIN
+  INSERT INTO servicios (idproveedor, nombre, precio, cantidad, total)
+  VALUES (_idProveedor, _nombre, _precio, _cantidad, _total);
+END$$
+
+CREATE PROCEDURE editarServicio(IN _id INT, IN _nombre VARCHAR(100), IN _precio DECIMAL(12,2))
+BEGIN
+  UPDATE servicios SET nombre = _nombre, precio = _precio, total = _precio * cantidad WHERE id = _id;
+END$$
+
+CREATE PROCEDURE borrarServicio(IN _id INT)
+BEGIN
+  DELETE FROM servicios WHERE id = _id;
+END$$
+
 -- ==================================================================== captures
+
+CREATE PROCEDURE _asignarId()
+BEGIN
+  UPDATE folio SET ultimo = LAST_INSERT_ID(ultimo + 1) WHERE id = 1;
+  SELECT LAST_INSERT_ID() AS id;
+END$$
+
+-- hands the last folio back, unless a capture was already saved under it
+CREATE PROCEDURE _decrementoId()
+BEGIN
+  UPDATE folio SET ultimo = ultimo - 1
+  WHERE id = 1 AND NOT EXISTS (SELECT 1 FROM capturas WHERE idcaptura = CAST(folio.ultimo AS CHAR));
+END$$
+
+-- _salida and _regreso arrive as dd/MM/yyyy text and are kept as text
+CREATE PROCEDURE _nuevaCompra(IN _idcaptura VARCHAR(20), IN _reservacion VARCHAR(150), IN _subtotal DECIMAL(12,2),
+                              IN _total DECIMAL(12,2), IN _cargos_extra DECIMAL(12,2), IN _comentarios TEXT,
+                              IN _dolar INT, IN _origen VARCHAR(100), IN _destino VARCHAR(100),
+                              IN _salida VARCHAR(10), IN _regreso VARCHAR(10))
+BEGIN
+  INSERT INTO compras (idcaptura, reservacion, subtotal, total, cargos_extra, comentarios, dolar, origen, destino, salida, regreso)
+  VALUES (_idcaptura, IFNULL(_reservacion, ''), _subtotal, _total, _cargos_extra, _comentarios, _dolar, IFNULL(_origen, ''),
+          _destino, _salida, _regreso);
+  SELECT LAST_INSERT_ID() AS id;
+END$$
+
+-- _limite arrives as dd/MM/yyyy text, or NULL when there is no deadline
+CREATE PROCEDURE _nuevaPoliza(IN _id VARCHAR(20), IN _limite VARCHAR(10))
+BEGIN
+  INSERT INTO polizas (idcaptura, limite) VALUES (_id, STR_TO_DATE(_limite, '%d/%m/%Y'));
+  SELECT LAST_INSERT_ID() AS id;
+END$$
+
+CREATE PROCEDURE _nuevoPago(IN _forma VARCHAR(45), IN _cantidad DECIMAL(12,2), IN _idPoli INT)
+BEGIN
+  INSERT INTO pagos (idpoliza, forma, cantidad) VALUES (_idPoli, _forma, _cantidad);
+END$$
+
+CREATE PROCEDURE _nuevoImpuesto(IN _nombre VARCHAR(100), IN _porcentaje DECIMAL(10,2), IN _cantidad DECIMAL(12,2),
+                                IN _idcompra INT, IN _agregar INT)
+BEGIN
+  INSERT INTO impuestos_compra (idcompra, nombre, porcentaje, cantidad, agregar)
+  VALUES (_idcompra, _nombre, _porcentaje, _cantidad, _agregar);
+END$$
+
+-- passenger dates are kept as sent: dd/MM/yyyy text, "Fecha abierta", empty or NULL
+CREATE PROCEDURE _nuevoPasaje(IN _nombre VARCHAR(150), IN _tipo VARCHAR(20), IN _asiento VARCHAR(10),
+                              IN _cantidad DECIMAL(12,2), IN _origen VARCHAR(100), IN _destino VARCHAR(100),
+                              IN _fechaSalida VARCHAR(20), IN _fechaRegreso VARCHAR(20), IN _redondo INT, IN _idcompra INT)
+BEGIN
+  INSERT INTO pasajeros (idcompra, nombre, tipo, asiento, cantidad, origen, destino, fechasalida, fecharegreso, redondo)
+  VALUES (_idcompra, _nombre, _tipo, IFNULL(_asiento, ''), _cantidad, _origen, _destino, IFNULL(_fechaSalida, ''),
+          _fechaRegreso, _redondo);
+END$$
+
+-- _llegada and _salida arrive as yyyy-MM-dd text
+CREATE PROCEDURE _nuevaReservacion(IN _habitacion VARCHAR(100), IN _extra_adultos DECIMAL(12,2), IN _extra_menores DECIMAL(12,2),
+                                   IN _extra_junior DECIMAL(12,2), IN _pex INT, IN _mnr INT, IN _jnr INT,
+                                   IN _llegada VARCHAR(10), IN _salida VARCHAR(10), IN _noches INT,
+                                   IN _precio DECIMAL(12,2), IN _total DECIMAL(12,2), IN _idcompra INT)
+BEGIN
+  INSERT INTO reservaciones (idcompra, habitacion, extra_adultos, extra_menores, extra_junior, pex, mnr, jnr,
+                             llegada, salida, noches, precio, total)
+  VALUES (_idcompra, _habitacion, _extra_adultos, _extra_menores, _extra_junior, _pex, _mnr, _jnr,
+          _llegada, _salida, _noches, _precio, _total);
+END$$
+
+CREATE PROCEDURE _nuevoExtra(IN _nombre VARCHAR(100), IN _cantidad INT, IN _total DECIMAL(12,2), IN _idcompra INT)
+BEGIN
+  INSERT INTO extras (idcompra, nombre, cantidad, total) VALUES (_idcompra, _nombre, _cantidad, _total);
+END$$
+
+CREATE PROCEDURE insert_item(IN _idcompra INT, IN _nombre VARCHAR(150), IN _precio DECIMAL(12,2), IN _cantidad INT)
+BEGIN
+  INSERT INTO items (idcompra, nombre, precio, cantidad) VALUES (_idcompra, _nombre, _precio, _cantidad);
+END$$
+
+-- the seller comes as an alias; an unknown alias fails (idusuario is NOT NULL)
+CREATE PROCEDURE _nuevaCaptura(IN _idcaptura VARCHAR(20), IN _idcliente INT, IN _idproveedor INT, IN _idpoliza INT,
+                               IN _idcompra INT, IN _vendedor VARCHAR(45))
+BEGIN
+  DECLARE _idusuario INT DEFAULT (SELECT id FROM usuarios WHERE usuario = _vendedor);
+  INSERT INTO capturas (idcaptura, idcliente, idproveedor, idpoliza, idcompra, idusuario)
+  VALUES (_idcaptura, _idcliente, _idproveedor, _idpoliza, _idcompra, _idusuario);
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor, idcaptura, idcliente)
+  VALUES (_idusuario, 'Capturas', CONCAT('Nueva captura ', _idcaptura), _idproveedor, _idcaptura, _idcliente);
+END$$
+
+-- one row per capture as the capture lists read it; limite is 'N/A' when there is no deadline
+CREATE VIEW vista_capturas AS
+  SELECT IFNULL(DATE_FORMAT(po.limite, '%Y-%m-%d'), 'N/A') AS limite, c.idpoliza,
+         IFNULL((SELECT SUM(pa.cantidad) FROM pagos pa WHERE pa.idpoliza = c.idpoliza), 0) AS cantidadPagada,
+         c.idcaptura, u.nombre AS nombreVendedor, c.cancelada, co.subtotal, co.total, co.comentarios, co.dolar,
+         c.idcompra, co.reservacion, cl.matricula, cl.adscripcion, cl.nombre, cl.direccion, cl.telefono, cl.celular,
+         cl.codigo, cl.estado, cl.ciudad, cl.correo, cl.correo_extra, cl.saldo_a_favor AS saldoAFavor,
+         c.idproveedor, pr.nombre AS nombreProveedor, pr.tipo, c.fecha
+  FROM capturas c
+  JOIN polizas po ON po.idpoliza = c.idpoliza
+  JOIN compras co ON co.idcompra = c.idcompra
+  JOIN clientes cl ON cl.matricula = c.idcliente
+  JOIN proveedores pr ON pr.idproveedor = c.idproveedor
+  JOIN usuarios u ON u.id = c.idusuario$$
+
+CREATE PROCEDURE count_capturas()
+BEGIN
+  SELECT COUNT(*) AS num FROM capturas;
+END$$
+
+CREATE PROCEDURE pagina_capturas(IN _limit INT, IN _offset INT)
+BEGIN
+  SELECT * FROM vista_capturas ORDER BY fecha DESC, idcompra DESC LIMIT _limit OFFSET _offset;
+END$$
+
+-- the text is looked for in the folio, the client (name or matrícula) and the supplier; _final is exclusive
+CREATE PROCEDURE busqueda_capturas(IN _busqueda VARCHAR(255), IN _inicio DATETIME, IN _final DATETIME)
+BEGIN
+  SELECT * FROM vista_capturas
+  WHERE fecha >= _inicio AND fecha < _final
+    AND (idcaptura LIKE CONCAT('%', _busqueda, '%') OR nombre LIKE CONCAT('%', _busqueda, '%')
+         OR matricula LIKE CONCAT('%', _busqueda, '%') OR nombreProveedor LIKE CONCAT('%', _busqueda, '%'))
+  ORDER BY fecha DESC, idcompra DESC;
+END$$
+
+CREATE PROCEDURE buscarCaptura()
+BEGIN
+  SELECT * FROM vista_capturas ORDER BY fecha DESC, idcompra DESC;
+END$$
+
+-- _id is the capture folio
+CREATE PROCEDURE obtenerPolizaPorId(IN _id VARCHAR(20))
+BEGIN
+  SELECT po.idpoliza, IFNULL(DATE_FORMAT(po.limite, '%Y-%m-%d'), 'N/A') AS limite
+  FROM capturas c JOIN polizas po ON po.idpoliza = c.idpoliza
+  WHERE c.idcaptura = _id;
+END$$
+
+-- _id is the poliza id
+CREATE PROCEDURE obtenerListaPagosPorId(IN _id INT)
+BEGIN
+  SELECT idpago, forma, cantidad, fecha, idpoliza FROM pagos WHERE idpoliza = _id ORDER BY fecha, idpago;
+END$$
+
+CREATE PROCEDURE obtenerImpuestosCompra(IN _idcompra INT)
+BEGIN
+  SELECT idimpuesto, nombre, porcentaje, cantidad, agregar FROM impuestos_compra WHERE idcompra = _idcompra ORDER BY idimpuesto;
+END$$
+
+CREATE PROCEDURE obtenerExtrasCompras(IN _idcompra INT)
+BEGIN
+  SELECT idextra, nombre, cantidad, total FROM extras WHERE idcompra = _idcompra ORDER BY idextra;
+END$$
+
+CREATE PROCEDURE obtenerPasajerosID(IN _idcompra INT)
+BEGIN
+  SELECT idpasajero, nombre, tipo, asiento, cantidad, origen, destino, fechasalida, fecharegreso, redondo
+  FROM pasajeros WHERE idcompra = _idcompra ORDER BY idpasajero;
+END$$
+
+CREATE PROCEDURE obtenerReservacionesId(IN _idcompra INT)
+BEGIN
+  SELECT idreservacion, habitacion, extra_adultos, extra_menores, extra_junior, pex, mnr, jnr,
+         DATE_FORMAT(llegada, '%Y-%m-%d') AS llegada, DATE_FORMAT(salida, '%Y-%m-%d') AS salida, noches, precio, total
+  FROM reservaciones WHERE idcompra = _idcompra ORDER BY idreservacion;
+END$$
+
+-- _id is the purchase id
+CREATE PROCEDURE obtenerCargoExtraMagni(IN _id INT)
+BEGIN
+  SELECT cargos_extra FROM compras WHERE idcompra = _id;
+END$$
+
+CREATE PROCEDURE obtenerFechaCaptura(IN _id VARCHAR(20))
+BEGIN
+  SELECT fecha FROM capturas WHERE idcaptura = _id;
+END$$
+
+CREATE PROCEDURE select_items(IN _idcompra INT)
+BEGIN
+  SELECT idItem, nombre, precio, cantidad FROM items WHERE idcompra = _idcompra ORDER BY idItem;
+END$$
 
 -- ==================================================================== modify and final payment
 
