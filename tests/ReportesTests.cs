@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Lorleza.classes;
+using Lorleza.classes.compras;
 using Lorleza.classes.funciones;
 using MySql.Data.MySqlClient;
 using Xunit;
