@@ -328,6 +328,49 @@ END$$
 
 -- ==================================================================== cancellation and refunds
 
+-- cancels a capture; the cash handed back (_efectivo, negative) goes out of its poliza
+CREATE PROCEDURE cancelarCapturaDevolucion(IN _idcaptura VARCHAR(20), IN _usuario INT, IN _idcliente INT,
+                                           IN _comentarios TEXT, IN _efectivo DECIMAL(12,2))
+BEGIN
+  UPDATE capturas SET cancelada = 1, motivo_cancelacion = _comentarios WHERE idcaptura = _idcaptura;
+  INSERT INTO pagos (idpoliza, forma, cantidad, comentarios)
+  SELECT idpoliza, 'Efectivo', _efectivo, _comentarios FROM capturas WHERE idcaptura = _idcaptura AND _efectivo <> 0;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcaptura, idcliente)
+  VALUES (_usuario, 'Capturas', LEFT(CONCAT('Captura cancelada, devolución en efectivo de ', -_efectivo, ': ', _comentarios), 500),
+          _idcaptura, _idcliente);
+END$$
+
+-- cancels a capture; the amount goes out of its poliza into the client's credit balance
+CREATE PROCEDURE cancelarCapturaSaldoFavor(IN _idcaptura VARCHAR(20), IN _usuario INT, IN _idcliente INT,
+                                           IN _cantidadAFavor DECIMAL(12,2), IN _comentarios TEXT)
+BEGIN
+  UPDATE capturas SET cancelada = 1, motivo_cancelacion = _comentarios WHERE idcaptura = _idcaptura;
+  INSERT INTO pagos (idpoliza, forma, cantidad, comentarios)
+  SELECT idpoliza, 'Saldo a favor', -_cantidadAFavor, _comentarios FROM capturas
+  WHERE idcaptura = _idcaptura AND _cantidadAFavor <> 0;
+  UPDATE clientes SET saldo_a_favor = saldo_a_favor + _cantidadAFavor WHERE matricula = _idcliente;
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcaptura, idcliente)
+  VALUES (_usuario, 'Capturas', LEFT(CONCAT('Captura cancelada, saldo a favor de ', _cantidadAFavor, ': ', _comentarios), 500),
+          _idcaptura, _idcliente);
+END$$
+
+CREATE PROCEDURE guardarDevolucion(IN _cantidadProveedor DECIMAL(12,2), IN _cantidadRA DECIMAL(12,2), IN _idcaptura VARCHAR(20))
+BEGIN
+  INSERT INTO devoluciones (idcaptura, cantidad_proveedor, cantidad_ra) VALUES (_idcaptura, _cantidadProveedor, _cantidadRA);
+END$$
+
+-- a partial refund (_cantidad negative) goes out of the capture's poliza with its method as forma;
+-- the caller updates the client's balance for "Saldo a favor"
+CREATE PROCEDURE guardarDevolucionParcial(IN _cantidad DECIMAL(12,2), IN _comentarios TEXT, IN _metodoDev VARCHAR(45),
+                                          IN _usuario INT, IN _idPoliza INT, IN _idCaptura VARCHAR(20))
+BEGIN
+  INSERT INTO pagos (idpoliza, forma, cantidad, comentarios) VALUES (_idPoliza, _metodoDev, _cantidad, _comentarios);
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcaptura, idcliente)
+  SELECT _usuario, 'Capturas', LEFT(CONCAT('Devolución parcial (', _metodoDev, ') de ', -_cantidad, ': ', _comentarios), 500),
+         _idCaptura, idcliente
+  FROM capturas WHERE idcaptura = _idCaptura;
+END$$
+
 -- ==================================================================== reports
 
 DELIMITER ;

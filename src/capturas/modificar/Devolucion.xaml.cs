@@ -62,7 +62,7 @@ namespace Lorleza.capturas.modificar
                 }
 
                 // The amount is stored as a negative (outgoing money); the balance update below
-                // flips it back to positive.
+                // flips it back to positive and adds it to the client's balance.
                 devolucion.Cantidad = -cantidad;
                 devolucion.Comentarios = txtComentarios.Text;
                 devolucion.Metodo = cbMetodo.SelectedItem.ToString();
@@ -75,7 +75,7 @@ namespace Lorleza.capturas.modificar
                     // only after the partial refund has been saved.
                     if( devolucion.Metodo.Equals("Saldo a favor") )
                     {
-                        GuardarDatos.ActualizarSaldoAFavor(capturaDevolucion.Cliente.Matricula, -devolucion.Cantidad);
+                        GuardarDatos.ActualizarSaldoAFavor(capturaDevolucion.Cliente.Matricula, capturaDevolucion.Cliente.SaldoAFavor - devolucion.Cantidad);
                     }
 
                     DialogResult = true;
