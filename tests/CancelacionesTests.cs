@@ -44,15 +44,16 @@ namespace Lorleza.Tests
             string folio = CapturasTests.GuardarHotel(CapturasTests.NuevoCliente(saldoAFavor: 100)).Id;
 
             GuardarDatos.GuardarDevolucionParcial(Lista(folio), new Devolver { Cantidad = -200m, Comentarios = "Una noche menos", Metodo = "Efectivo" }, usuario);
-            Assert.Equal((300m, 100m), (Lista(folio).Poliza.CantidadPagada, Lista(folio).Cliente.SaldoAFavor));
+            var c = Lista(folio);
+            Assert.Equal((300m, 100m), (c.Poliza.CantidadPagada, c.Cliente.SaldoAFavor));
 
             // as Devolucion.btnGuardar_Click does for "Saldo a favor"
-            var c = Lista(folio);
             var devolucion = new Devolver { Cantidad = -150m, Comentarios = "", Metodo = "Saldo a favor" };
             GuardarDatos.GuardarDevolucionParcial(c, devolucion, usuario);
             GuardarDatos.ActualizarSaldoAFavor(c.Cliente.Matricula, c.Cliente.SaldoAFavor - devolucion.Cantidad);
 
-            Assert.Equal((150m, 250m), (Lista(folio).Poliza.CantidadPagada, Lista(folio).Cliente.SaldoAFavor));
+            c = Lista(folio);
+            Assert.Equal((150m, 250m), (c.Poliza.CantidadPagada, c.Cliente.SaldoAFavor));
             Assert.Equal(2L, Bitacora(folio, usuario, "Devolución parcial"));
         }
     }
