@@ -493,8 +493,8 @@ namespace Lorleza.classes.funciones
         }
 
         /// <summary>
-        /// Sends the client's credit balance as cantidad. The stored procedure decides how the
-        /// value is applied.
+        /// Sends the client's credit balance as cantidad. The stored procedure sets the balance to
+        /// that value.
         /// </summary>
         public static void ActualizarSaldoAFavor(string idCliente, decimal cantidad)
         {
