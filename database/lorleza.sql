@@ -326,6 +326,104 @@ END$$
 
 -- ==================================================================== modify and final payment
 
+-- edit: the capture's taxes, passengers, reservations and extras are written again by the save;
+-- the capture, purchase, poliza, payments and Operadora items stay
+CREATE PROCEDURE borrarCaptura(IN _idCaptura VARCHAR(20))
+BEGIN
+  DECLARE vcompra INT;
+  SELECT idcompra INTO vcompra FROM capturas WHERE idcaptura = _idCaptura;
+  DELETE FROM impuestos_compra WHERE idcompra = vcompra;
+  DELETE FROM pasajeros WHERE idcompra = vcompra;
+  DELETE FROM reservaciones WHERE idcompra = vcompra;
+  DELETE FROM extras WHERE idcompra = vcompra;
+END$$
+
+-- dates arrive as culture text cut to ten characters; no date sent keeps the stored one
+CREATE PROCEDURE modificarCompra(IN _idcaptura VARCHAR(20), IN _reservacion VARCHAR(150),
+                                 IN _subtotal DECIMAL(12,2), IN _total DECIMAL(12,2),
+                                 IN _cargos_extra DECIMAL(12,2), IN _comentarios TEXT, IN _dolar INT,
+                                 IN _origen VARCHAR(100), IN _destino VARCHAR(100),
+                                 IN _salida VARCHAR(10), IN _regreso VARCHAR(10))
+BEGIN
+  DECLARE vcompra INT;
+  SELECT idcompra INTO vcompra FROM capturas WHERE idcaptura = _idcaptura;
+  UPDATE compras
+  SET reservacion = IFNULL(_reservacion, ''), subtotal = _subtotal, total = _total,
+      cargos_extra = _cargos_extra, comentarios = _comentarios, dolar = _dolar,
+      origen = IFNULL(_origen, ''), destino = IFNULL(_destino, destino),
+      salida = IFNULL(_salida, salida), regreso = IFNULL(_regreso, regreso)
+  WHERE idcompra = vcompra;
+  SELECT vcompra AS idcompra;
+END$$
+
+CREATE PROCEDURE update_item(IN _id INT, IN _nombre VARCHAR(150), IN _precio DECIMAL(12,2), IN _cantidad INT)
+BEGIN
+  UPDATE items SET nombre = _nombre, precio = _precio, cantidad = _cantidad WHERE idItem = _id;
+END$$
+
+-- _usuario is the alias of the user who edits; the capture keeps its seller
+CREATE PROCEDURE modificarCaptura(IN _idcaptura VARCHAR(20), IN _usuario VARCHAR(45), IN _limite DATETIME)
+BEGIN
+  UPDATE polizas SET limite = DATE(_limite)
+  WHERE idpoliza = (SELECT idpoliza FROM capturas WHERE idcaptura = _idcaptura);
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcaptura, idcliente)
+  SELECT (SELECT id FROM usuarios WHERE usuario = _usuario), 'Capturas', 'Captura modificada', idcaptura, idcliente
+  FROM capturas WHERE idcaptura = _idcaptura;
+END$$
+
+-- final payment: a tax line is updated by purchase and name; a card commission added with the
+-- payment has no line yet and is inserted
+CREATE PROCEDURE modificarImpuestoCompra(IN _nombre VARCHAR(100), IN _porcentaje DECIMAL(10,2),
+                                         IN _cantidad DECIMAL(12,2), IN _idcompra INT, IN _agregar INT)
+BEGIN
+  IF EXISTS (SELECT 1 FROM impuestos_compra WHERE idcompra = _idcompra AND nombre = _nombre) THEN
+    UPDATE impuestos_compra SET porcentaje = _porcentaje, cantidad = _cantidad, agregar = _agregar
+    WHERE idcompra = _idcompra AND nombre = _nombre;
+  ELSE
+    INSERT INTO impuestos_compra (idcompra, nombre, porcentaje, cantidad, agregar)
+    VALUES (_idcompra, _nombre, _porcentaje, _cantidad, _agregar);
+  END IF;
+END$$
+
+CREATE PROCEDURE modificarPasajeros(IN _nombre VARCHAR(150), IN _tipo VARCHAR(20), IN _cantidad DECIMAL(12,2),
+                                    IN _origen VARCHAR(100), IN _destino VARCHAR(100),
+                                    IN _fechasalida VARCHAR(20), IN _fecharegreso VARCHAR(20),
+                                    IN _redondo INT, IN _idpasajero INT, IN _asiento VARCHAR(10))
+BEGIN
+  UPDATE pasajeros
+  SET nombre = _nombre, tipo = _tipo, cantidad = _cantidad, origen = _origen, destino = _destino,
+      fechasalida = _fechasalida, fecharegreso = _fecharegreso, redondo = _redondo, asiento = IFNULL(_asiento, '')
+  WHERE idpasajero = _idpasajero;
+END$$
+
+CREATE PROCEDURE modificarExtrasCompra(IN _idextra INT, IN _nombre VARCHAR(100), IN _cantidad INT, IN _total DECIMAL(12,2))
+BEGIN
+  UPDATE extras SET nombre = _nombre, cantidad = _cantidad, total = _total WHERE idextra = _idextra;
+END$$
+
+CREATE PROCEDURE modificarTotalCompra(IN _idcaptura VARCHAR(20), IN _subtotal DECIMAL(12,2),
+                                      IN _total DECIMAL(12,2), IN _comentarios TEXT)
+BEGIN
+  UPDATE compras SET subtotal = _subtotal, total = _total, comentarios = _comentarios
+  WHERE idcompra = (SELECT idcompra FROM capturas WHERE idcaptura = _idcaptura);
+END$$
+
+-- _usuario is the alias of the user who takes the payment
+CREATE PROCEDURE bitacoraPago(IN _idcaptura VARCHAR(20), IN _usuario VARCHAR(45))
+BEGIN
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcaptura, idcliente)
+  SELECT (SELECT id FROM usuarios WHERE usuario = _usuario), 'Capturas', 'Pago final de captura', idcaptura, idcliente
+  FROM capturas WHERE idcaptura = _idcaptura;
+END$$
+
+-- _usuario is a user id here
+CREATE PROCEDURE guardarNuevoPago(IN _idCaptura VARCHAR(20), IN _usuario INT)
+BEGIN
+  INSERT INTO bitacora (idusuario, tipo, descripcion, idcaptura, idcliente)
+  SELECT _usuario, 'Capturas', 'Nuevo pago de captura', idcaptura, idcliente
+  FROM capturas WHERE idcaptura = _idCaptura;
+END$$
+
 -- ==================================================================== cancellation and refunds
 
 -- ==================================================================== reports

@@ -44,7 +44,7 @@ namespace Lorleza
         private void Pendientes_Click(object sender, RoutedEventArgs e)
         {
             bool isAdmin = nivelUsuario == 1;
-            AbrirPop(new ListaCapturas(usuario, isAdmin));
+            AbrirPop(new ListaCapturas(usuario, isAdmin, true));
         }
 
         private void Modificar_Click(object sender, RoutedEventArgs e)

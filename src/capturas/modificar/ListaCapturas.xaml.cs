@@ -21,11 +21,14 @@ namespace Lorleza.capturas.modificar
         private int elementosPagina = 20;
         private Usuario usuario;
         private bool isAdmin;
-        public ListaCapturas(string _usuario, bool isAdmin)
+        // Opened from Pendientes: "Modificar" records the final payment instead of a full edit.
+        private bool pendientes;
+        public ListaCapturas(string _usuario, bool isAdmin, bool pendientes = false)
         {
             InitializeComponent();
             this.usuario = ObtenerDatos.Usuario(_usuario);
             this.isAdmin = isAdmin;
+            this.pendientes = pendientes;
             count = Captura.GetCount();
             // Integer division gives the zero-based index of the last page. Example: 45 records at
             // 20 per page gives 45/20 = 2, so pages 0..2. An exact multiple such as 40 gives 2,
@@ -296,7 +299,7 @@ namespace Lorleza.capturas.modificar
                     // same Captura object adds them again. Unlike the print path, this list is not
                     // cleared afterwards.
                     c.Poliza.ListaPagos.AddRange(ObtenerDatos.obtenerListaPagos(c.Poliza.Id));
-                    PopUp dg = new PopUp(new nueva.NuevaCaptura(usuario.Alias, c, false, isAdmin));
+                    PopUp dg = new PopUp(new nueva.NuevaCaptura(usuario.Alias, c, pendientes, isAdmin));
                     bool? resultado = dg.ShowDialog();
                     // A null result is the only case skipped. The grid reloads whether the dialog
                     // was accepted or closed.

@@ -41,7 +41,7 @@ namespace Lorleza.capturas.nueva
             InitializeComponent();
             btnGuardar.Visibility = Visibility.Hidden;
             btnFinalizar.Visibility = Visibility.Hidden;
-            modoEditar = true;
+            modoEditar = !pagoFinal;
             dsViejo = antiguo;
             nuevoPago = pagoFinal;
         }

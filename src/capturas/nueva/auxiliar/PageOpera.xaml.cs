@@ -44,11 +44,15 @@ namespace Lorleza.capturas.nueva.auxiliar
             cbDolar.IsEnabled = proveedor.Dolar;
             modoEditar = true;
 
-            // calculoTotal is built up from the stored subtotal but never read afterwards.
-            // Displayed totals come from CalcularTotal, which runs again when txtPrecio changes.
+            // The stored subtotal is the price plus the items (CalcularTotal), so the price box
+            // gets the subtotal less the items' total. calculoTotal is not read afterwards.
             decimal calculoTotal = compra.Subtotal;
+            foreach (Item i in listaItems)
+            {
+                calculoTotal -= i.Total;
+            }
             // Setting the text fires TxtPrecio_TextChanged, so precio is parsed and the totals are
-            // recomputed from the stored subtotal.
+            // recomputed with the items.
             txtPrecio.Text = calculoTotal.ToString();
             foreach (Impuesto i in listaImpuestos)
             {
