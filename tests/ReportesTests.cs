@@ -36,7 +36,7 @@ namespace Lorleza.Tests
             ObtenerDatos.BuscarVentas(string.Join(" AND ", partes)).Select(v => v.captura.Id).OrderBy(f => f).ToArray();
 
         [Fact]
-        public void J28_BuscarVentasDevuelveLasDelFiltroConSusTotales()
+        public void J28_BuscarVentasDevuelveLasDelFiltroConSusTotalesYCanceladas()
         {
             var (cli1, cli2) = (CapturasTests.NuevoCliente(), CapturasTests.NuevoCliente());
             string nom1 = "Vendedor " + Db.Nuevo(), nom2 = "Vendedor " + Db.Nuevo();
@@ -61,6 +61,12 @@ namespace Lorleza.Tests
             Assert.Equal(new[] { b.Id, c.Id }.OrderBy(f => f), Folios(Igual("T6", nom2)));
             Assert.Empty(Folios(Igual("T5", cli1.Nombre), Fechas(hoy.AddDays(-3), hoy.AddDays(-1))));
             Assert.Subset(Folios("").ToHashSet(), new[] { a.Id, b.Id, c.Id }.ToHashSet());
+
+            // cancelled as Cancelacion does: 300 back in cash, split 250 supplier / 50 RA
+            GuardarDatos.CancelarCapturaDevolucion(c.Id, ObtenerDatos.Usuario(vend2).Id, int.Parse(cli2.Matricula), "Viaje cancelado", -300m);
+            GuardarDatos.GuardarDevolucion(250m, 50m, c.Id);
+            var vc = Assert.Single(ObtenerDatos.BuscarVentas(Igual("T5", cli2.Nombre)));
+            Assert.Equal((true, 250m, 50m, 200m), (vc.cancelada, vc.cantidadProveedor, vc.cantidadRA, vc.cantidadPagada));
         }
 
         [Fact]
@@ -76,7 +82,7 @@ namespace Lorleza.Tests
         }
 
         [Fact]
-        public void J30_AnaliticoRepartePagosPorPeriodoYSumaImpuestosRaYComisiones()
+        public void J30_AnaliticoRepartePagosPorPeriodoSumaImpuestosYMarcaCanceladas()
         {
             var opera = CapturasTests.NuevoProveedor("Operadora");
             var compra = CapturasTests.CompraOpera(opera);
@@ -101,9 +107,10 @@ namespace Lorleza.Tests
             Assert.Equal((1600m, 1856m, 900m, 956m), (fila.Subtotal, fila.Total, fila.CantidadPagada, fila.CantidadPendiente));
             Assert.Empty(RepRow.ObtenerLista(opera.Id, desde.AddDays(-1), desde));
 
-            var todos = RepRow.ObtenerLista(0, desde, hasta).Select(r => r.Ds).ToList();
-            Assert.Contains(c.Id, todos);
-            Assert.Contains(otro.Id, todos);
+            GuardarDatos.CancelarCapturaSaldoFavor(otro.Id, ObtenerDatos.Usuario(CapturasTests.Vendedor).Id, int.Parse(otro.Cliente.Matricula), 500m, "Cambio de planes");
+            var todos = RepRow.ObtenerLista(0, desde, hasta);
+            Assert.Contains(todos, r => r.Ds == c.Id && !r.Cancelada);
+            Assert.Contains(todos, r => r.Ds == otro.Id && r.Cancelada);
         }
     }
 }
