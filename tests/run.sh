@@ -8,6 +8,7 @@ PORT="${LORLEZA_DB_PORT:-3306}"
 if ! command -v mariadbd >/dev/null; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mariadb-server >/dev/null
+  service mariadb stop >/dev/null 2>&1 || true  # the package's own server would hold the port
 fi
 
 DATA="$(mktemp -d)"
