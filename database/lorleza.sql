@@ -397,43 +397,39 @@ END$$
 
 -- ==================================================================== activity log
 
--- usuario is the acting user's name; referencia is the folio (Capturas), the client's name
--- (Cliente), else the referenced user, the room type of a season or the supplier's name
 CREATE PROCEDURE count_bitacoras()
 BEGIN
   SELECT COUNT(*) AS num FROM bitacora;
 END$$
 
-CREATE PROCEDURE pagina_bitacoras(IN _limit INT, IN _offset INT)
-BEGIN
-  SELECT IFNULL(u.nombre, '') AS usuario, b.descripcion, b.tipo,
+-- one row per log entry as the log page reads it: usuario is the acting user's name (alias kept for
+-- the search); referencia is the folio (Capturas), the client's name (Cliente), else the
+-- referenced user, the room type of a season or the supplier's name
+CREATE VIEW vista_bitacoras AS
+  SELECT IFNULL(u.nombre, '') AS usuario, u.usuario AS alias, b.descripcion, b.tipo,
          CASE b.tipo WHEN 'Capturas' THEN IFNULL(b.idcaptura, '') WHEN 'Cliente' THEN IFNULL(c.nombre, '')
               ELSE COALESCE(r.nombre, NULLIF(b.habitacion, ''), p.nombre, '') END AS referencia,
-         b.fecha
+         b.fecha, b.idbitacora
   FROM bitacora b
   LEFT JOIN usuarios u ON u.id = b.idusuario
   LEFT JOIN usuarios r ON r.id = b.idusuario_ref
   LEFT JOIN proveedores p ON p.idproveedor = b.idproveedor
-  LEFT JOIN clientes c ON c.matricula = b.idcliente
-  ORDER BY b.fecha DESC, b.idbitacora DESC
+  LEFT JOIN clientes c ON c.matricula = b.idcliente$$
+
+CREATE PROCEDURE pagina_bitacoras(IN _limit INT, IN _offset INT)
+BEGIN
+  SELECT usuario, descripcion, tipo, referencia, fecha FROM vista_bitacoras
+  ORDER BY fecha DESC, idbitacora DESC
   LIMIT _limit OFFSET _offset;
 END$$
 
 -- _final is exclusive; _busqueda matches the user's name or alias
 CREATE PROCEDURE busqueda_bitacoras(IN _busqueda VARCHAR(255), IN _inicio DATETIME, IN _final DATETIME)
 BEGIN
-  SELECT IFNULL(u.nombre, '') AS usuario, b.descripcion, b.tipo,
-         CASE b.tipo WHEN 'Capturas' THEN IFNULL(b.idcaptura, '') WHEN 'Cliente' THEN IFNULL(c.nombre, '')
-              ELSE COALESCE(r.nombre, NULLIF(b.habitacion, ''), p.nombre, '') END AS referencia,
-         b.fecha
-  FROM bitacora b
-  LEFT JOIN usuarios u ON u.id = b.idusuario
-  LEFT JOIN usuarios r ON r.id = b.idusuario_ref
-  LEFT JOIN proveedores p ON p.idproveedor = b.idproveedor
-  LEFT JOIN clientes c ON c.matricula = b.idcliente
-  WHERE b.fecha >= _inicio AND b.fecha < _final
-    AND (IFNULL(u.nombre, '') LIKE CONCAT('%', _busqueda, '%') OR u.usuario LIKE CONCAT('%', _busqueda, '%'))
-  ORDER BY b.fecha DESC, b.idbitacora DESC;
+  SELECT usuario, descripcion, tipo, referencia, fecha FROM vista_bitacoras
+  WHERE fecha >= _inicio AND fecha < _final
+    AND (usuario LIKE CONCAT('%', _busqueda, '%') OR alias LIKE CONCAT('%', _busqueda, '%'))
+  ORDER BY fecha DESC, idbitacora DESC;
 END$$
 
 -- for the old page, which picks the reference itself
