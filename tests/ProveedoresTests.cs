@@ -37,8 +37,7 @@ namespace Lorleza.Tests
             return p.Id;
         }
 
-        private static int Actor() =>
-            Convert.ToInt32(Db.Scalar("SELECT id FROM usuarios WHERE usuario = @u", ("@u", LoginTests.CrearUsuario("x"))));
+        private static int Actor() => ObtenerDatos.Usuario(LoginTests.CrearUsuario("x")).Id;
 
         private static string Bitacora(int idproveedor, int actor) =>
             Db.Scalar("SELECT GROUP_CONCAT(descripcion ORDER BY idbitacora SEPARATOR '|') FROM bitacora WHERE tipo = 'Proveedores' AND idproveedor = @p AND idusuario = @u",

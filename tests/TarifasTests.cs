@@ -8,9 +8,6 @@ namespace Lorleza.Tests
 {
     public class TarifasTests
     {
-        /// <summary>A hotel supplier created as Configuración > Agregar proveedor does.</summary>
-        public static int Hotel() => ProveedoresTests.Crear("Hotel");
-
         /// <summary>The season fields NuevaTarifa passes to nuevaTemporada and editarTemporada, with their C# types.</summary>
         private static (string, object)[] Campos(Temporada t) => new (string, object)[]
         {
@@ -37,13 +34,12 @@ namespace Lorleza.Tests
             Tarifa = tarifa, AdultoAdicional = adulto, MenorAdicional = menor, JuniorAdicional = junior, Id = -1
         };
 
-        private static int IdUsuario() =>
-            (int)Db.Scalar("SELECT id FROM usuarios WHERE usuario = @u", ("@u", LoginTests.CrearUsuario("x")));
+        private static int IdUsuario() => ObtenerDatos.Usuario(LoginTests.CrearUsuario("x")).Id;
 
         [Fact]
         public void J14_TemporadasYServiciosSeAgreganEditanYBorran()
         {
-            int hotel = Hotel(), usuario = IdUsuario();
+            int hotel = ProveedoresTests.Crear("Hotel"), usuario = IdUsuario();
             NuevaTemporada(hotel, Temp("Doble", "2030-01-01", "2030-01-31", "LXS", 1200.50m, 300, 150, 200), usuario);
             NuevaTemporada(hotel, Temp("Suite", "2030-01-01", "2030-01-31", "LMXJVSD", 2500), usuario);
             Db.Sp("nuevoServicioExtra", ("_nombre", "Desayuno"), ("_precio", 180.25m), ("_cantidad", 0), ("_total", 0m), ("_idProveedor", hotel));
@@ -79,7 +75,7 @@ namespace Lorleza.Tests
         [Fact]
         public void J16_EstanciaSeTarificaNocheANocheSegunTemporadaYDia()
         {
-            int hotel = Hotel(), usuario = IdUsuario();
+            int hotel = ProveedoresTests.Crear("Hotel"), usuario = IdUsuario();
             NuevaTemporada(hotel, Temp("Doble", "2030-03-01", "2030-03-15", "LMXJVSD", 1000, 100, 50, 75), usuario);
             NuevaTemporada(hotel, Temp("Doble", "2030-03-16", "2030-03-31", "SD", 1500, 200, 80, 90), usuario);
             NuevaTemporada(hotel, Temp("Suite", "2030-03-01", "2030-03-31", "LMXJVSD", 9999), usuario);
