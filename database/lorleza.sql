@@ -874,14 +874,14 @@ BEGIN
   VALUES (_idusuario, 'Capturas', CONCAT('Nueva captura ', _idcaptura), _idproveedor, _idcaptura, _idcliente);
 END$$
 
--- one row per capture as the capture lists read it; limite is 'N/A' when there is no deadline
+-- one row per capture as the capture lists and the analytic report read it; limite is 'N/A' when there is no deadline
 CREATE VIEW vista_capturas AS
   SELECT IFNULL(DATE_FORMAT(po.limite, '%Y-%m-%d'), 'N/A') AS limite, c.idpoliza,
          IFNULL((SELECT SUM(pa.cantidad) FROM pagos pa WHERE pa.idpoliza = c.idpoliza), 0) AS cantidadPagada,
          c.idcaptura, u.nombre AS nombreVendedor, c.cancelada, co.subtotal, co.total, co.comentarios, co.dolar,
          c.idcompra, co.reservacion, cl.matricula, cl.adscripcion, cl.nombre, cl.direccion, cl.telefono, cl.celular,
          cl.codigo, cl.estado, cl.ciudad, cl.correo, cl.correo_extra, cl.saldo_a_favor AS saldoAFavor,
-         c.idproveedor, pr.nombre AS nombreProveedor, pr.tipo, c.fecha
+         c.idproveedor, pr.nombre AS nombreProveedor, pr.tipo, c.fecha, co.cargos_extra
   FROM capturas c
   JOIN polizas po ON po.idpoliza = c.idpoliza
   JOIN compras co ON co.idcompra = c.idcompra
@@ -1168,14 +1168,11 @@ END$$
 -- analytic report: captures of a supplier (0 = every supplier) from _desde up to, not including, _hasta
 CREATE PROCEDURE select_analitico_view(IN _idproveedor INT, IN _desde DATETIME, IN _hasta DATETIME)
 BEGIN
-  SELECT c.idcaptura, c.cancelada, c.idcompra, c.idpoliza, c.fecha, cl.nombre, co.subtotal, co.cargos_extra, co.total,
-         IFNULL(p.pagado, 0) AS cantidad_pagada, co.total - IFNULL(p.pagado, 0) AS cantidad_pendiente
-  FROM capturas c
-  JOIN compras co ON co.idcompra = c.idcompra
-  JOIN clientes cl ON cl.matricula = c.idcliente
-  LEFT JOIN (SELECT idpoliza, SUM(cantidad) AS pagado FROM pagos GROUP BY idpoliza) p ON p.idpoliza = c.idpoliza
-  WHERE (_idproveedor = 0 OR c.idproveedor = _idproveedor) AND c.fecha >= _desde AND c.fecha < _hasta
-  ORDER BY c.fecha, c.idcompra;
+  SELECT idcaptura, cancelada, idcompra, idpoliza, fecha, nombre, subtotal, cargos_extra, total,
+         cantidadPagada AS cantidad_pagada, total - cantidadPagada AS cantidad_pendiente
+  FROM vista_capturas
+  WHERE (_idproveedor = 0 OR idproveedor = _idproveedor) AND fecha >= _desde AND fecha < _hasta
+  ORDER BY fecha, idcompra;
 END$$
 
 DELIMITER ;
