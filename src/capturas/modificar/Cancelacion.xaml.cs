@@ -476,7 +476,7 @@ namespace Lorleza.capturas.modificar
             int separadorY = 12;
             XFont font1 = new XFont("Arial", 12, XFontStyleEx.Regular);
             XFont font2 = new XFont("Arial", 10, XFontStyleEx.Italic);
-            XFont font3 = new XFont("Aral", 8, XFontStyleEx.Regular);
+            XFont font3 = new XFont("Arial", 8, XFontStyleEx.Regular);
 
             // Moves down 14 and then 24, so with 450 passed in the amount is drawn at 488,
             // right-aligned 20 points from the right edge.
