@@ -82,52 +82,60 @@ namespace Lorleza.config
             }
             else
             {
-                if (editar.Alias != txtUsuario.Text)
+                try
                 {
-                    MessageBox.Show("Cambiar alias de " + editar.Alias + " a " + txtUsuario.Text + " con el id: " + editar.Id);
-                    GuardarDatos.CambiarAliasUsuario(editar.Id, txtUsuario.Text,usuario.Id);
-                }
-                if (editar.Nombre != txtNombre.Text)
-                {
-                    MessageBox.Show("Cambiar nombre " + editar.Nombre + " a " + txtNombre.Text + " con el id: " + editar.Id);
-                    GuardarDatos.GuardarNombreUsuario(editar.Id, txtNombre.Text, usuario.Id);
-                }
-                if (txtContra.Password.ToString() != "")
-                {
-                    if (txtContra.Password.ToString() == txtConfirmar.Password.ToString())
+                    ValidarEdicion();
+                    if (editar.Alias != txtUsuario.Text)
                     {
-                        string contra = Encrypt.GetSHA256(txtContra.Password.ToString());
-                        GuardarDatos.GuardarContrasenaUsuario(editar.Id, contra, usuario.Id);
+                        MessageBox.Show("Cambiar alias de " + editar.Alias + " a " + txtUsuario.Text + " con el id: " + editar.Id);
+                        GuardarDatos.CambiarAliasUsuario(editar.Id, txtUsuario.Text,usuario.Id);
                     }
-                    else
+                    if (editar.Nombre != txtNombre.Text)
                     {
-                        MessageBox.Show("No coinciden las contraseñas");
+                        MessageBox.Show("Cambiar nombre " + editar.Nombre + " a " + txtNombre.Text + " con el id: " + editar.Id);
+                        GuardarDatos.GuardarNombreUsuario(editar.Id, txtNombre.Text, usuario.Id);
                     }
-                }
+                    if (txtContra.Password.ToString() != "")
+                    {
+                        if (txtContra.Password.ToString() == txtConfirmar.Password.ToString())
+                        {
+                            string contra = Encrypt.GetSHA256(txtContra.Password.ToString());
+                            GuardarDatos.GuardarContrasenaUsuario(editar.Id, contra, usuario.Id);
+                        }
+                        else
+                        {
+                            MessageBox.Show("No coinciden las contraseñas");
+                        }
+                    }
 
-                int nivel = 0;
-                if (rbAdmin.IsChecked == true)
-                {
-                    nivel = 1;
+                    int nivel = 0;
+                    if (rbAdmin.IsChecked == true)
+                    {
+                        nivel = 1;
+                    }
+                    else if (rbMaster.IsChecked == true)
+                    {
+                        nivel = 100;
+                    }
+                    else if (rbVendedor.IsChecked == true)
+                    {
+                        nivel = 200;
+                    }
+                    if (nivel != editar.Nivel)
+                    {
+                        GuardarDatos.CambiarPermisoUsuario(editar.Id, nivel, usuario.Id);
+                    }
+                    MessageBox.Show("Cambio de información guardada con éxito");
+                    modo = "Agregar";
+                    editar = null;
+                    LimpiarFormulario();
+                    lbModo.Content = "Agregar usuario";
+                    btnAgregar.Content = "Agregar";
                 }
-                else if (rbMaster.IsChecked == true)
+                catch
                 {
-                    nivel = 100;
+                    MessageBox.Show("Datos de usuario incorrectos, favor de revisar los datos");
                 }
-                else if (rbVendedor.IsChecked == true)
-                {
-                    nivel = 200;
-                }
-                if (nivel != editar.Nivel)
-                {
-                    GuardarDatos.CambiarPermisoUsuario(editar.Id, nivel, usuario.Id);
-                }
-                MessageBox.Show("Cambio de información guardada con éxito");
-                modo = "Agregar";
-                editar = null;
-                LimpiarFormulario();
-                lbModo.Content = "Agregar usuario";
-                btnAgregar.Content = "Agregar";
             }
             ActualizarUsuarios();
 

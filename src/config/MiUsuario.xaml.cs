@@ -53,6 +53,11 @@ namespace Lorleza.config
             }
         }
 
+        private void BtnCancelar_Click(object sender, RoutedEventArgs e)
+        {
+            GetParents.GetParent<Window>(this).Close();
+        }
+
         private void ValidarNombre()
         {
             if (txtNombre.Text == "" || txtNombre.Text.Length > 255)
