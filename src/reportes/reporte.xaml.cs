@@ -276,10 +276,10 @@ namespace Lorleza.reportes
             // Must follow the assignment to listaVentas, because ligarPagos walks that list.
             ligarPagos(true);
 
-            actualizarTabla(lf.ToList());
-            actualizarTablaVentas(lf.ToList());
+            actualizarTabla(listaVentas.ToList());
+            actualizarTablaVentas(listaVentas.ToList());
 
-            listaFiltrada = lf.ToList();
+            listaFiltrada = listaVentas.ToList();
 
             if (listaFiltrada.Count() == 0)
             {
@@ -319,8 +319,7 @@ namespace Lorleza.reportes
         }
 
         /// <summary>
-        /// Any failure while building the table shows a generic message. Failures inside exportar
-        /// are caught there and never reach this handler.
+        /// Any failure while building the table or inside exportar shows a generic message.
         /// </summary>
         private void btnExportar_Click(object sender, RoutedEventArgs e)
         {
@@ -521,11 +520,10 @@ namespace Lorleza.reportes
         /// Ventas, Vendedores.
         /// </summary>
         public void exportar(DataTable filtrada){
+            Microsoft.Office.Interop.Excel.Application excel = new Microsoft.Office.Interop.Excel.Application();
+            Microsoft.Office.Interop.Excel.Workbook workbook = excel.Workbooks.Add();
             try
             {
-                Microsoft.Office.Interop.Excel.Application excel = new Microsoft.Office.Interop.Excel.Application();
-                Microsoft.Office.Interop.Excel.Workbook workbook = excel.Workbooks.Add();
-
                 Microsoft.Office.Interop.Excel.Worksheet uno = (Microsoft.Office.Interop.Excel.Worksheet)workbook.ActiveSheet;
                 uno.Name = "Vendedores";
 
@@ -619,18 +617,17 @@ namespace Lorleza.reportes
                 SaveFileDialog sfd = new SaveFileDialog();
                 sfd.Filter = "Excel |*.xlsx";
                 sfd.DefaultExt = "xlsx";
+                // If the dialog is cancelled, nothing is saved.
                 if (sfd.ShowDialog() == true)
                 {
                     pat = sfd.FileName;
+                    workbook.SaveAs(pat);
                 }
-
-
-                // If the dialog is cancelled, pat stays empty and SaveAs receives an empty name.
-                workbook.SaveAs(pat);
-                workbook.Close();
-                excel.Quit();
             }
-            catch(Exception e) {
+            finally
+            {
+                workbook.Close(false);
+                excel.Quit();
             }
 
         }
@@ -668,14 +665,16 @@ namespace Lorleza.reportes
             txtDProveedor.Text = "Proveedor: " + venta.proveedor.Nombre;
             txtCliente.Text = "Cliente: " + venta.captura.Cliente.Nombre;
 
-            // Adds every RA or R/A entry on the compra's current tax list into cantidadRA. This
+            // Adds every RA or R/A entry on the compra's current tax list to the sale's cantidadRA,
+            // in a local so that selecting the sale again does not add them twice. This
             // runs before the list is reloaded on the next line, so it counts whatever taxes the
             // sale held when it was selected.
+            decimal cantidadRA = venta.cantidadRA;
             foreach (Impuesto i in venta.captura.Compra.Impuestos)
             {
                 if (i.Nombre == "RA" || i.Nombre == "R/A")
                 {
-                    venta.cantidadRA = venta.cantidadRA + i.Cantidad;
+                    cantidadRA = cantidadRA + i.Cantidad;
                 }
             }
 
@@ -717,7 +716,7 @@ namespace Lorleza.reportes
                         // below uses it.
                         decimal cant = (subt + (subt*.16m)) * 0.12m + subt*-0.1m;
                         imp._cantidad = cant;
-                        venta.cantidadRA = cant;
+                        cantidadRA = cant;
                     }
                 }
                 dataMagni.ItemsSource = listaImps;
@@ -738,7 +737,7 @@ namespace Lorleza.reportes
             txtServiciosExtra.Text = "Servicios extra: " + (venta.serviciosExtras).ToString("C");
             txtTotal.Text = "Total: " + venta.captura.Compra.Total.ToString("C");
 
-            txtPagoOpera.Text = "Pago operadora: " + (venta.captura.Compra.Total - venta.cantidadRA).ToString("C");
+            txtPagoOpera.Text = "Pago operadora: " + (venta.captura.Compra.Total - cantidadRA).ToString("C");
 
             // Replaces the póliza with a freshly loaded one. Payments bound by ligarPagos for the
             // current date filter are discarded, so the detail grid lists all stored payments of
