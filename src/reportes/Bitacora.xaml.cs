@@ -20,7 +20,7 @@ namespace Lorleza.reportes
     public partial class Bitacora : Page
     {
         List<classes.Bitacora> bitacoras = new List<classes.Bitacora>();
-        List<classes.Bitacora> filtroBitacoras = new List<classes.Bitacora>();
+        List<classes.Bitacora> filtroBitacoras = null;
         public Bitacora()
         {
             InitializeComponent();
@@ -90,9 +90,9 @@ namespace Lorleza.reportes
         public DataTable convertirLista()
         {
             List<classes.Bitacora> busqueda = new List<classes.Bitacora>();
-            // An empty filtered list means either no search yet or a search with no matches; both
-            // export the full log.
-            if (filtroBitacoras.Count == 0)
+            // With no search yet the full log is exported; after a search, only its matches, as the
+            // grid shows them.
+            if (filtroBitacoras == null)
             {
                 busqueda.AddRange(bitacoras);
             }
@@ -121,10 +121,10 @@ namespace Lorleza.reportes
         }
         public void exportar(DataTable dt)
         {
+            Excel.Application xlApp = new Excel.Application();
+            Excel.Workbook wBook = xlApp.Workbooks.Add(Type.Missing);
             try
             {
-                Excel.Application xlApp = new Excel.Application();
-                Excel.Workbook wBook = xlApp.Workbooks.Add(Type.Missing);
                 Excel.Worksheet wSheet = (Excel.Worksheet)wBook.ActiveSheet;
                 wSheet.Name = "Bitacora";
 
@@ -159,14 +159,15 @@ namespace Lorleza.reportes
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing, Excel.XlSaveAsAccessMode.xlNoChange,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
                 }
-
+            }
+            finally
+            {
                 // Closing without saving again, and quitting, runs whether or not the dialog was
-                // accepted.
+                // accepted, and also when an error is passed on to the caller.
                 wBook.Close(false, Type.Missing, Type.Missing);
 
                 xlApp.Quit();
             }
-            catch { }
         }
     }
 }

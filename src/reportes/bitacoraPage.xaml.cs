@@ -114,10 +114,10 @@ namespace Lorleza.reportes
 
         public void Exportar(DataTable dt)
         {
+            Microsoft.Office.Interop.Excel.Application excel = new Microsoft.Office.Interop.Excel.Application();
+            Excel.Workbook libro = excel.Workbooks.Add();
             try
             {
-                Microsoft.Office.Interop.Excel.Application excel = new Microsoft.Office.Interop.Excel.Application();
-                Excel.Workbook libro = excel.Workbooks.Add();
                 Excel.Worksheet hoja = (Excel.Worksheet)libro.ActiveSheet;
                 hoja.Name = "Bitacora";
 
@@ -151,14 +151,16 @@ namespace Lorleza.reportes
                     ruta = saveFileDialog.FileName;
                     libro.SaveAs(ruta);
                 }
+            }
+            finally
+            {
                 // The workbook is closed without saving changes whether or not the dialog was
-                // accepted. Cancelling the dialog just throws the export away.
+                // accepted, and also when an error is passed on to the caller. Cancelling the
+                // dialog just throws the export away.
                 libro.Close(false);
 
                 excel.Quit();
             }
-            catch
-            { }
         }
 
         private void BtnAtras_Click(object sender, RoutedEventArgs e)
