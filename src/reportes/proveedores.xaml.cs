@@ -89,7 +89,7 @@ namespace Lorleza.reportes
         {
             // Both buttons are enabled on any change of selection, including when the grid is
             // rebound and the selection is cleared. The catch blocks below disable them again if
-            // no supplier is selected.
+            // no supplier is selected, and otherwise show the error.
             btnEditar.IsEnabled = true;
             btnEliminar.IsEnabled = true;
         }
@@ -107,7 +107,14 @@ namespace Lorleza.reportes
             }
             catch
             {
-                btnEditar.IsEnabled = false;
+                if (dataProveedores.SelectedItem != null)
+                {
+                    MessageBox.Show("No fue posible abrir el proveedor");
+                }
+                else
+                {
+                    btnEditar.IsEnabled = false;
+                }
             }
         }
 
@@ -129,7 +136,14 @@ namespace Lorleza.reportes
             }
             catch
             {
-                btnEliminar.IsEnabled = false;
+                if (dataProveedores.SelectedItem != null)
+                {
+                    MessageBox.Show("No fue posible eliminar el proveedor");
+                }
+                else
+                {
+                    btnEliminar.IsEnabled = false;
+                }
             }
         }
     }
