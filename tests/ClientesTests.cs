@@ -56,6 +56,7 @@ namespace Lorleza.Tests
             var uno = new Cliente();
             Assert.Single(uno.BuscarClientePorNombre("Ana " + n));
             Assert.Equal((ana.Matricula, 120.50m), (uno.Matricula, uno.SaldoAFavor));
+            Assert.Empty(new Cliente().BuscarClientePorNombre("Nadie " + n));
 
             var mensajes = Db.Mensajes();
             new Cliente().BuscarClientePorMatricula(-Db.Nuevo());

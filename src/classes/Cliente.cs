@@ -159,8 +159,7 @@ namespace Lorleza.classes
                     DataSet datos = new DataSet();
                     sql.Fill(datos);
 
-                    // With zero rows the message shows, then the else branch below reads Rows[0],
-                    // throws, and the method returns null.
+                    // With zero rows the message shows and the empty list is returned.
                     if (datos.Tables[0].Rows.Count == 0)
                     {
                         MessageBox.Show("No se encontro ningún cliente.");
@@ -189,7 +188,7 @@ namespace Lorleza.classes
                             clientes.Add(cliente);
                         }
                     }
-                    else
+                    else if (datos.Tables[0].Rows.Count == 1)
                     {
                         // A single match also fills this instance, so a caller can read the result
                         // either from the list or from the object itself.
