@@ -87,6 +87,16 @@ namespace Lorleza.Tests
         }
 
         [Fact]
+        public void J12_ProveedorConContactoQueNoSeGuardaNoQuedaEnLasListas()
+        {
+            var p = Datos("Hotel");
+            p.Contactos.Add(new Contacto { Nombre = "Ana", Puesto = "", Correo = "", Telefono1 = "33 1234 5678 ext. 1234 a 1240", Telefono2 = "" });
+
+            Assert.False(p.CrearProveedor(0));
+            Assert.DoesNotContain(ObtenerDatos.ObtenerListaProveedoresLight(), x => x.Nombre == p.Nombre);
+        }
+
+        [Fact]
         public void J13_EditarProveedorConContactoBancoNuevoYContrato()
         {
             int actor = Actor();

@@ -78,8 +78,8 @@ namespace Lorleza.classes
                     //se recupera el id del ultimo proveedor registedado
                     this.Id = int.Parse(ds.Tables[0].Rows[0]["idproveedor"].ToString());
                     // Each child insert below opens its own connection, so contacts, banks and
-                    // taxes are not in one transaction with the supplier; a failure partway leaves
-                    // the supplier with only some of them, and the method still returns false.
+                    // taxes are not in one transaction with the supplier; a failure partway gives
+                    // the supplier low (catch below), so a retry leaves no duplicate in the lists.
                     conn.Close();
                 }
 
@@ -103,6 +103,7 @@ namespace Lorleza.classes
             }
             catch (Exception)
             {
+                if (this.Id != 0) { try { funciones.BorrarDatos.Proveedor(this.Id, send, this.Nombre); } catch { } }
                 MessageBox.Show("Error al registrar el proveedor, por favor revise los datos");
                 return false;
             }
