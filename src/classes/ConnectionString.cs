@@ -7,8 +7,8 @@ namespace Lorleza.classes
 
         static string path = "conexion.txt";
         /// <summary>
-        /// The reader opens when the class is first used and is never closed; a missing
-        /// conexion.txt throws TypeInitializationException on every later use.
+        /// The reader opens when the class is first used and is closed once the five lines are
+        /// read; a missing conexion.txt throws TypeInitializationException on every later use.
         /// </summary>
         static StreamReader lector = new StreamReader(path);
 
@@ -21,6 +21,11 @@ namespace Lorleza.classes
         public static string database = lector.ReadLine();
         public static string user = lector.ReadLine();
         public static string password = lector.ReadLine();
+
+        static ConnectionString()
+        {
+            lector.Close();
+        }
 
         public static string GetString()
         {

@@ -85,12 +85,12 @@ namespace Lorleza.classes
                 Id = int.Parse(datos.Tables[0].Rows[0]["idpoliza"].ToString());
                 try
                 {
-                    // Parsing uses the current culture; an empty or unreadable limite falls back
-                    // to now instead of failing.
+                    // Parsing uses the current culture; "N/A" (no deadline) or an unreadable limite
+                    // leaves the deadline unset (MinValue) instead of failing.
                     FechaLimite = Convert.ToDateTime(datos.Tables[0].Rows[0]["limite"].ToString());
                 }catch
                 {
-                    FechaLimite = DateTime.Now;
+                    FechaLimite = DateTime.MinValue;
                 }
 
                 mySql.Close();
