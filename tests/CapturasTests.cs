@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Lorleza.classes;
 using Lorleza.classes.compras;
@@ -151,6 +152,8 @@ namespace Lorleza.Tests
                 (t.Habitacion, t.Llegada, t.Salida, t.Noches, t.PEX, t.Precio, t.Total, t.ExtraAdultos));
             var e = Assert.Single(ObtenerDatos.obtenerExtrasCompra(c.Compra.Id));
             Assert.Equal(("Desayuno", 2, 150m), (e.Nombre, e.Cantidad, e.Precio));
+            // the voucher's table row: nights, PEX, MNR and JNR under their headings
+            Assert.Equal(new[] { "2", "2", "0", "0" }, c.Compra.GetTablaDatos().Split('|')[2].Split(' ', StringSplitOptions.RemoveEmptyEntries).Take(4));
             Assert.StartsWith("Vendedor ", leida.Vendedor);
             Assert.Equal(1L, Db.Scalar("SELECT COUNT(*) FROM bitacora b JOIN usuarios u ON u.id = b.idusuario WHERE b.tipo = 'Capturas' AND b.idcaptura = @f AND b.idcliente = @m AND u.usuario = @u",
                 ("@f", c.Id), ("@m", c.Cliente.Matricula), ("@u", Vendedor)));
@@ -194,6 +197,7 @@ namespace Lorleza.Tests
             var o = new CompraOpera { Id = leida.Compra.Id };
             o.LoadItems();
             Assert.Equal(new[] { ("Tour", 250m, 2), ("Traslado", 100m, 1) }, o.ListaItems.Select(i => (i.Nombre, i.Precio, i.Cantidad)));
+            Assert.ThrowsAny<Exception>(() => Db.SinServidor(o.LoadItems));
             // the reprint also reads the taxes, the payments and the capture date
             var iva = Assert.Single(ObtenerDatos.obtenerImpuestosCompra(c.Compra.Id));
             Assert.Equal(("IVA", 16m, 256m, true), (iva.Nombre, iva.Porcentaje, iva._cantidad, iva.Agregar));
@@ -229,6 +233,12 @@ namespace Lorleza.Tests
             poliza.CargarListaPagos();
             Assert.Equal((anticipo.Poliza.Id, limite), (poliza.Id, poliza.FechaLimite));
             Assert.Equal(("Efectivo", 500m), (poliza.ListaPagos.Single().Forma, poliza.ListaPagos.Single().Cantidad));
+            // saved on a machine whose short date has a one-digit month and day
+            var corta = NuevaCaptura(anticipo.Cliente, CompraHotel(anticipo.Proveedor, DateTime.Today.AddDays(1)), new DateTime(2031, 3, 5), ("Efectivo", 500m));
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try { Guardar(corta); } finally { CultureInfo.CurrentCulture = new CultureInfo("es-MX"); }
+            poliza.CargarInfoPoliza(corta.Id);
+            Assert.Equal(new DateTime(2031, 3, 5), poliza.FechaLimite);
             var lista = Captura.Pagina(0, 50);
             Assert.Equal((true, limite), (lista.Single(x => x.Id == anticipo.Id).Poliza.Anticipo, lista.Single(x => x.Id == anticipo.Id).Poliza.FechaLimite));
             Assert.False(lista.Single(x => x.Id == sinLimite.Id).Poliza.Anticipo);
@@ -257,6 +267,7 @@ namespace Lorleza.Tests
             Assert.Equal(b.Id, Captura.Buscar(b.Compra.Proveedor.Nombre, null, null).Single().Id);
             Assert.Equal(a.Id, Captura.Buscar(a.Id, null, null).Single(x => x.Id == a.Id).Id);
             Assert.Empty(Captura.Buscar(cliente.Nombre, DateTime.Today.AddDays(-10), DateTime.Today.AddDays(-1)));
+            Assert.Equal(3, Db.SinServidor(() => { Captura.GetCount(); Captura.Pagina(0, 20); Captura.Buscar("", null, null); }).Count);
         }
 
         [Fact]

@@ -53,6 +53,16 @@ namespace Lorleza.Tests
             }
         }
 
+        /// <summary>Runs the calls with the database unreachable (a closed port) and returns the messages they showed.</summary>
+        public static System.Collections.Generic.List<string> SinServidor(Action llamadas)
+        {
+            string puerto = ConnectionString.port;
+            var mensajes = Mensajes();
+            ConnectionString.port = "1";
+            try { llamadas(); } finally { ConnectionString.port = puerto; }
+            return mensajes;
+        }
+
         /// <summary>Clears the recorded messages and returns the list.</summary>
         public static System.Collections.Generic.List<string> Mensajes()
         {

@@ -66,6 +66,7 @@ namespace Lorleza.Tests
             Db.Sp("borrarServicio", ("_id", s.Id));
             Assert.Equal("Suite", ObtenerDatos.obtenerTemporadasPorProveedor(hotel).Single().TipoHabitacion);
             Assert.Empty(ObtenerDatos.obtenerServiciosExtra(hotel));
+            Assert.Equal(3, Db.SinServidor(() => { ObtenerDatos.obtenerTemporadasPorProveedor(hotel); ObtenerDatos.obtenerServiciosExtra(hotel); ObtenerDatos.HabitacionesDisponibles(hotel); }).Count);
 
             // new, edit and delete of the Doble season are each logged under the hotel and room
             Assert.Equal(3L, Db.Scalar("SELECT COUNT(*) FROM bitacora WHERE tipo = 'Tarifas' AND idusuario = @u AND idproveedor = @h AND habitacion = 'Doble'",

@@ -103,6 +103,7 @@ namespace Lorleza.Tests
                 });
             }
             Assert.Empty(Bitacora.Buscar(nombreActor, DateTime.Today.AddDays(-5), DateTime.Today.AddDays(-1)));
+            Assert.Equal(3, Db.SinServidor(() => { Bitacora.GetNumeroCount(); Bitacora.Pagina(0, 20); Bitacora.Buscar("", null, null); }).Count);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
+using System.Windows;
 
 namespace Lorleza.classes
 {
@@ -31,7 +32,7 @@ namespace Lorleza.classes
                     con.Close();
                 }
             }
-            catch { }
+            catch { MessageBox.Show("No se pudo obtener el número de registros de la bitácora"); }
             return num;
         }
 
@@ -66,7 +67,7 @@ namespace Lorleza.classes
                     con.Close();
                 }
             }
-            catch { }
+            catch { MessageBox.Show("No se pudo cargar la bitácora"); }
             return res;
         }
 
@@ -114,7 +115,7 @@ namespace Lorleza.classes
                     con.Close();
                 }
             }
-            catch { }
+            catch { MessageBox.Show("No se pudo cargar la bitácora"); }
             return res;
         }
     }
@@ -149,7 +150,7 @@ namespace Lorleza.classes
 
                 }
             }
-            catch { }
+            catch { MessageBox.Show("No se pudo obtener el número de capturas"); }
             return n;
         }
         public static List<Captura> Pagina(int pag, int epp)
@@ -236,7 +237,7 @@ namespace Lorleza.classes
 
                 }
             }
-            catch { }
+            catch { MessageBox.Show("No se pudieron cargar las capturas"); }
 
             return res;
         }
@@ -331,7 +332,7 @@ namespace Lorleza.classes
 
                 }
             }
-            catch { }
+            catch { MessageBox.Show("No se pudieron cargar las capturas"); }
 
             return res;
         }

@@ -66,7 +66,7 @@ namespace Lorleza.classes.compras
         }
 
         /// <summary>
-        /// Writes only one row. Room type and the PEX, MNR and JNR counts come from the first rate,
+        /// Writes only one row. Room type and the nights, PEX, MNR and JNR counts come from the first rate,
         /// while the dates run from the first arrival to the last departure. An empty Tarifas list
         /// throws.
         /// </summary>
@@ -85,6 +85,7 @@ namespace Lorleza.classes.compras
             }
             texto += "   | ";
             texto += FormatoFecha(Tarifas[0].Llegada) + " a " + FormatoFecha(Tarifas[Tarifas.Count - 1].Salida) + " | ";
+            texto += "   " + Tarifas[0].Noches.ToString() + "          ";
             texto += "   " + Tarifas[0].PEX.ToString() + "          ";
             texto += Tarifas[0].MNR.ToString() + "          ";
             texto += Tarifas[0].JNR.ToString();

@@ -107,7 +107,7 @@ namespace Lorleza.classes.compras
 
         /// <summary>
         /// Appends to ListaItems without clearing it first, so calling this twice duplicates the
-        /// items. Any database or parse error is swallowed and leaves a partial list.
+        /// items. Any database or parse error goes up to the caller, whose catch shows it.
         /// </summary>
         public void LoadItems()
         {
@@ -142,7 +142,7 @@ namespace Lorleza.classes.compras
                 }
             }
             catch
-            { }
+            { throw; }
             
 
         }

@@ -113,12 +113,11 @@ namespace Lorleza.classes.funciones
                     comando.SelectCommand.CommandType = CommandType.StoredProcedure;
                     comando.SelectCommand.Parameters.AddWithValue("_id", id);
                     // DateTime.MinValue means no deadline was set and is stored as null. Otherwise
-                    // the text comes from ToString() in the current culture, and only its first
-                    // ten characters are kept. So the stored format depends on the machine's
-                    // regional settings.
+                    // the text is dd/MM/yyyy whatever the machine's regional settings, as the
+                    // procedure reads it.
                     if (captura.Poliza.FechaLimite != DateTime.MinValue)
                     {
-                        comando.SelectCommand.Parameters.AddWithValue("_limite", captura.Poliza.FechaLimite.ToString().Substring(0, 10));
+                        comando.SelectCommand.Parameters.AddWithValue("_limite", captura.Poliza.FechaLimite.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture));
                     }
                     else
                     {

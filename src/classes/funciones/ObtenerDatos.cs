@@ -549,6 +549,7 @@ namespace Lorleza.classes.funciones
             catch(Exception e)
             {
                 Console.WriteLine(e);
+                MessageBox.Show("No se pudieron obtener las tarifas de este proveedor");
                 return null;
             }
         }
@@ -610,6 +611,7 @@ namespace Lorleza.classes.funciones
             }
             catch
             {
+                MessageBox.Show("No se pudieron obtener los tipos de habitación de este proveedor");
                 return habitaciones;
             }
         }
@@ -646,6 +648,7 @@ namespace Lorleza.classes.funciones
             }
             catch
             {
+                MessageBox.Show("No se pudieron obtener los servicios extra de este proveedor");
                 return null;
             }
         }
