@@ -747,7 +747,7 @@ namespace Lorleza.reportes
             venta.captura.Poliza.CargarInfoPoliza(venta.captura.Id);
             venta.captura.Poliza.CargarListaPagos();
 
-            txtLimite.Text = "Limite de pago: " + venta.captura.Poliza.FechaLimite.ToString("dd/MM/yyyy");
+            txtLimite.Text = "Limite de pago: " + venta.captura.Poliza.FechaString;
 
             try
             {
