@@ -61,6 +61,7 @@ namespace Lorleza.config
         private void dpInicio_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             dpFinal.BlackoutDates.Clear();
+            if (dpInicio.SelectedDate == null) return;
             dpFinal.BlackoutDates.Add(new CalendarDateRange(DateTime.MinValue,((DateTime)dpInicio.SelectedDate).AddDays(-1)));
 
         }
@@ -68,6 +69,7 @@ namespace Lorleza.config
         private void dpFinal_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             dpInicio.BlackoutDates.Clear();
+            if (dpFinal.SelectedDate == null) return;
             // The mirror rule: on the start picker, every day after the end date is blacked out.
             dpInicio.BlackoutDates.Add(new CalendarDateRange(((DateTime)dpFinal.SelectedDate).AddDays(+1), DateTime.MaxValue));
         }
