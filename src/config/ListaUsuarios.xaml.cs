@@ -31,7 +31,7 @@ namespace Lorleza.config
             catch
             {
                 MessageBox.Show("No se han podido obtener los datos, favor de intentarlo más tarde");
-                GetParents.GetParent<Window>(this).Close();
+                Loaded += (s, e) => GetParents.GetParent<Window>(this).Close();
             }
         }
 
@@ -156,6 +156,10 @@ namespace Lorleza.config
         {
             
             if (txtNombre.Text == "" || txtUsuario.Text == "")
+            {
+                throw new Exception();
+            }
+            if (txtContra.Password.ToString() != "" && txtContra.Password.ToString() != txtConfirmar.Password.ToString())
             {
                 throw new Exception();
             }

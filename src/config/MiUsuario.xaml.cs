@@ -26,7 +26,7 @@ namespace Lorleza.config
             catch
             {
                 MessageBox.Show("No se pudieron obtener los datos de la cuenta, favor de intentarlo más tarde.");
-                GetParents.GetParent<Window>(this).Close();
+                Loaded += (s, e) => GetParents.GetParent<Window>(this).Close();
             }
         }
         
@@ -35,6 +35,7 @@ namespace Lorleza.config
             try
             {
                 ValidarNombre();
+                if (txtPass.Password.ToString().Length > 0) ValidarContrasena();
                 GuardarDatos.GuardarNombreUsuario(usuario.Id, txtNombre.Text, usuario.Id);
 
                 if (txtPass.Password.ToString().Length > 0)
