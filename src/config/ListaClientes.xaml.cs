@@ -64,6 +64,10 @@ namespace Lorleza.config
                     }
                 }
             }
+            else
+            {
+                clientesBusqueda = listaClientes;
+            }
             actualizarTabla(clientesBusqueda);
             txtBuscar.Text = "";
         }

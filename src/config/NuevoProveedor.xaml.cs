@@ -287,7 +287,10 @@ namespace Lorleza.config
             {
                 // The row is queued for deletion before it leaves the list. The actual delete
                 // happens only when the edit is saved.
-                borrarContactos.Add((Contacto)dataContacto.SelectedItem);
+                if (dataContacto.SelectedItem != null)
+                {
+                    borrarContactos.Add((Contacto)dataContacto.SelectedItem);
+                }
                 contactos.Remove((Contacto)dataContacto.SelectedItem);
                 
             }
@@ -338,7 +341,10 @@ namespace Lorleza.config
         {
             try
             {
-                borrarBancos.Add((Banco)dataBancos.SelectedItem);
+                if (dataBancos.SelectedItem != null)
+                {
+                    borrarBancos.Add((Banco)dataBancos.SelectedItem);
+                }
                 bancos.Remove((Banco)dataBancos.SelectedItem);
                 
             }
@@ -409,7 +415,10 @@ namespace Lorleza.config
         {
             try
             {
-                borrarImpuestos.Add((Impuesto)dataImpuestos.SelectedItem);
+                if (dataImpuestos.SelectedItem != null)
+                {
+                    borrarImpuestos.Add((Impuesto)dataImpuestos.SelectedItem);
+                }
                 impuestos.Remove((Impuesto)dataImpuestos.SelectedItem);
                 actualizarImpuestos();
                 btnBorrarImpuesto.IsEnabled = false;
