@@ -737,6 +737,7 @@ BEGIN
                           jueves, viernes, sabado, domingo, adultoAdicional, menorAdicional, juniorAdicional, tarifa)
   VALUES (_idProveedor, _tipoHabitacion, _fechaInicio, _fechaFinal, _lunes, _martes, _miercoles,
           _jueves, _viernes, _sabado, _domingo, _adultoAdicional, _menorAdicional, _juniorAdicional, _tarifa);
+  SELECT LAST_INSERT_ID() AS id;
   INSERT INTO bitacora (idusuario, tipo, descripcion, idproveedor, habitacion)
   VALUES (_send, 'Tarifas', CONCAT('Nueva temporada del ', DATE_FORMAT(_fechaInicio, '%d/%m/%Y'), ' al ',
           DATE_FORMAT(_fechaFinal, '%d/%m/%Y')), _idProveedor, _tipoHabitacion);
@@ -773,6 +774,7 @@ CREATE PROCEDURE nuevoServicioExtra(IN _nombre VARCHAR(100), IN _precio DECIMAL(
 BEGIN
   INSERT INTO servicios (idproveedor, nombre, precio, cantidad, total)
   VALUES (_idProveedor, _nombre, _precio, _cantidad, _total);
+  SELECT LAST_INSERT_ID() AS id;
 END$$
 
 CREATE PROCEDURE editarServicio(IN _id INT, IN _nombre VARCHAR(100), IN _precio DECIMAL(12,2))

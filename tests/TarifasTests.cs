@@ -21,8 +21,11 @@ namespace Lorleza.Tests
         /// <summary>Saves a new season for a hotel as NuevaTarifa.registrarTemporada does (send = acting user id); returns its id.</summary>
         public static int NuevaTemporada(int idProveedor, Temporada temporada, int send)
         {
-            Db.Sp("nuevaTemporada", Campos(temporada).Append(("_idProveedor", idProveedor)).Append(("_send", send)).ToArray());
-            return (int)Db.Scalar("SELECT MAX(id) FROM temporadas WHERE idproveedor = @h", ("@h", idProveedor));
+            var alta = Db.Sp("nuevaTemporada", Campos(temporada).Append(("_idProveedor", idProveedor)).Append(("_send", send)).ToArray());
+            int id = (int)Db.Scalar("SELECT MAX(id) FROM temporadas WHERE idproveedor = @h", ("@h", idProveedor));
+            // the page keeps the id the procedure returns, so a save tried again does not insert the season twice
+            Assert.Equal(id, Convert.ToInt32(alta.Rows[0]["id"]));
+            return id;
         }
 
         private static Temporada Temp(string habitacion, string inicio, string final, string dias, decimal tarifa,
@@ -42,7 +45,7 @@ namespace Lorleza.Tests
             int hotel = ProveedoresTests.Crear("Hotel"), usuario = IdUsuario();
             NuevaTemporada(hotel, Temp("Doble", "2030-01-01", "2030-01-31", "LXS", 1200.50m, 300, 150, 200), usuario);
             NuevaTemporada(hotel, Temp("Suite", "2030-01-01", "2030-01-31", "LMXJVSD", 2500), usuario);
-            Db.Sp("nuevoServicioExtra", ("_nombre", "Desayuno"), ("_precio", 180.25m), ("_cantidad", 0), ("_total", 0m), ("_idProveedor", hotel));
+            var alta = Db.Sp("nuevoServicioExtra", ("_nombre", "Desayuno"), ("_precio", 180.25m), ("_cantidad", 0), ("_total", 0m), ("_idProveedor", hotel));
 
             var t = ObtenerDatos.obtenerTemporadasPorProveedor(hotel).Single(x => x.TipoHabitacion == "Doble");
             Assert.True(t.Id > 0);
@@ -52,6 +55,7 @@ namespace Lorleza.Tests
             Assert.Equal((1200.50m, 300m, 150m, 200m), (t.Tarifa, t.AdultoAdicional, t.MenorAdicional, t.JuniorAdicional));
             var s = ObtenerDatos.obtenerServiciosExtra(hotel).Single();
             Assert.Equal(("Desayuno", 180.25m, 0), (s.Nombre, s.Precio, s.Cantidad));
+            Assert.Equal(s.Id, Convert.ToInt32(alta.Rows[0]["id"]));
             Assert.Equal(new[] { "Doble", "Suite" }, ObtenerDatos.HabitacionesDisponibles(hotel));
 
             t.Martes = true; t.Sabado = false; t.Tarifa = 1300; t.FechaFinal = new DateTime(2030, 2, 15);

@@ -167,6 +167,10 @@ namespace Lorleza.config
                     // procedure. Unsaved ones, with Id -1, just leave the list.
                     if (temporada.Id > 0)
                         tBorradas.Add(temporada);
+                    // Queued edit positions follow the rows after the removed one.
+                    int posicion = listaTemporadas.IndexOf(temporada);
+                    tEditadas.Remove(posicion);
+                    tEditadas = tEditadas.Select(p => p > posicion ? p - 1 : p).ToList();
                     listaTemporadas.Remove(temporada);
                 }
 
@@ -212,6 +216,9 @@ namespace Lorleza.config
                 // throws, and the catch only disables the button.
                 if (servicio.Id > 0)
                     sBorradas.Add(servicio);
+                int posicion = listaServicios.IndexOf(servicio);
+                sEditadas.Remove(posicion);
+                sEditadas = sEditadas.Select(p => p > posicion ? p - 1 : p).ToList();
                 listaServicios.Remove(servicio);
 
                 actualizarServicios();
@@ -253,9 +260,10 @@ namespace Lorleza.config
                 foreach (Temporada temporada in temporadasLocal)
                 {
                     int f = 0;
-                    // SelectedDate.Value throws when a picker is empty. The caller's validation
-                    // runs outside its try block, so a missing date is not turned into the message
-                    // shown by that catch.
+                    // An empty picker is left to the caller's try block, where SelectedDate.Value
+                    // throws and shows its message.
+                    if (dpInicio.SelectedDate == null || dpFinal.SelectedDate == null)
+                        return 0;
                     DateTime inicio = dpInicio.SelectedDate.Value;
                     DateTime final = dpFinal.SelectedDate.Value;
                     // The date ranges are inclusive at both ends, so one range ending on the day
@@ -559,12 +567,14 @@ namespace Lorleza.config
                     if (listaTemporadas[i].Id == -1)
                     {
                         registrarTemporada(listaTemporadas[i], usuario.Id);
+                        tEditadas.Remove(i);
                     }
                 }
 
                 // tEditadas holds list positions gathered from row edits and the Editar dialog.
-                // New seasons, with Id -1, were already inserted by the loop above, so they are
-                // skipped here to avoid also running an update for them.
+                // New seasons were already inserted by the loop above, which takes their positions
+                // off this queue and gives them their new Id, so a later save does not insert them
+                // again.
                 for (int i = 0; i < tEditadas.Count; i++)
                 {
                     if (listaTemporadas[tEditadas[i]].Id != -1)
@@ -583,11 +593,12 @@ namespace Lorleza.config
                     if (listaServicios[i].Id == -1)
                     {
                         registrarServicio(listaServicios[i]);
+                        sEditadas.Remove(i);
                     }
                 }
 
-                // sEditadas also holds list positions. Services created in this session, with Id
-                // -1, are skipped because they were inserted above.
+                // sEditadas also holds list positions. Services created in this session were taken
+                // off it when they were inserted above.
                 for (int i = 0; i < sEditadas.Count; i++)
                 {
                     if (listaServicios[sEditadas[i]].Id != -1)
@@ -639,7 +650,7 @@ namespace Lorleza.config
                 cmd.Parameters.AddWithValue("_tarifa", temporada.Tarifa);
                 cmd.Parameters.AddWithValue("_idProveedor", id);
                 cmd.Parameters.AddWithValue("_send", send);
-                cmd.ExecuteNonQuery();
+                temporada.Id = Convert.ToInt32(cmd.ExecuteScalar());
                 con.Close();
             }
         }
@@ -659,7 +670,7 @@ namespace Lorleza.config
                 cmd.Parameters.AddWithValue("_cantidad", servicio.Cantidad);
                 cmd.Parameters.AddWithValue("_total", servicio.Total);
                 cmd.Parameters.AddWithValue("_idProveedor", id);
-                cmd.ExecuteNonQuery();
+                servicio.Id = Convert.ToInt32(cmd.ExecuteScalar());
                 con.Close();
             }
         }
@@ -768,6 +779,11 @@ namespace Lorleza.config
                 Proveedor proveedor = (Proveedor)cbProveedor.SelectedItem;
                 listaTemporadas = ObtenerDatos.obtenerTemporadasPorProveedor(proveedor.Id);
                 listaServicios = ObtenerDatos.obtenerServiciosExtra(proveedor.Id);
+                // Changes queued for the previous provider's rows do not carry over.
+                tBorradas.Clear();
+                tEditadas.Clear();
+                sBorradas.Clear();
+                sEditadas.Clear();
                 // Null results from the data layer are replaced by empty lists so the grids and
                 // later FindAll calls have something to work on.
                 if (listaServicios == null)
@@ -789,16 +805,16 @@ namespace Lorleza.config
 
         private void dataTemporadas_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
-            // The grid's selected index stands in for the edited row. The same position is queued
-            // only once no matter how often the row is edited.
-            if (!tEditadas.Contains(dataTemporadas.SelectedIndex))
-                tEditadas.Add(dataTemporadas.SelectedIndex);
+            // The edited row's position in the list is queued, whatever order the grid shows. The
+            // same position is queued only once no matter how often the row is edited.
+            if (!tEditadas.Contains(listaTemporadas.IndexOf((Temporada)e.Row.Item)))
+                tEditadas.Add(listaTemporadas.IndexOf((Temporada)e.Row.Item));
         }
 
         private void dataServicios_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
-            if (!sEditadas.Contains(dataServicios.SelectedIndex))
-                sEditadas.Add(dataServicios.SelectedIndex);
+            if (!sEditadas.Contains(listaServicios.IndexOf((ServicioExtra)e.Row.Item)))
+                sEditadas.Add(listaServicios.IndexOf((ServicioExtra)e.Row.Item));
         }
 
         private void copiarTemporada(object sender, RoutedEventArgs e)
@@ -885,7 +901,13 @@ namespace Lorleza.config
 
                             // fechas is expected to hold the new start at index 0 and the new end
                             // at index 1, as the copies below also read it.
-                            if (VerificarFechasCopiadas(tempor, fechas[0], fechas[1]) == 1)
+                            // Copies of the same room type all take the new dates, so two of them
+                            // sharing a weekday clash with each other.
+                            if (VerificarFechasCopiadas(tempor, fechas[0], fechas[1]) == 1 ||
+                                copiadas.Any(otra => otra != tempor && otra.TipoHabitacion == tempor.TipoHabitacion &&
+                                    ((otra.Lunes && tempor.Lunes) || (otra.Martes && tempor.Martes) || (otra.Miercoles && tempor.Miercoles) ||
+                                     (otra.Jueves && tempor.Jueves) || (otra.Viernes && tempor.Viernes) || (otra.Sabado && tempor.Sabado) ||
+                                     (otra.Domingo && tempor.Domingo))))
                             {
                                 c = 1;
                                 temporadaFallida = tempor;
@@ -947,8 +969,9 @@ namespace Lorleza.config
         private void dpInicio_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             // The end picker blacks out every day before the chosen start, so the end can equal
-            // the start but not come before it. An empty start makes Value throw here.
+            // the start but not come before it. An empty start leaves the end unrestricted.
             dpFinal.BlackoutDates.Clear();
+            if (dpInicio.SelectedDate == null) return;
             dpFinal.BlackoutDates.Add(new CalendarDateRange(DateTime.MinValue, dpInicio.SelectedDate.Value.AddDays(-1)));
         }
 
@@ -957,6 +980,7 @@ namespace Lorleza.config
             // This mirrors the start picker: every day after the chosen end is blacked out for the
             // start.
             dpInicio.BlackoutDates.Clear();
+            if (dpFinal.SelectedDate == null) return;
             dpInicio.BlackoutDates.Add(new CalendarDateRange(dpFinal.SelectedDate.Value.AddDays(1), DateTime.MaxValue));
         }
 
