@@ -49,8 +49,8 @@ namespace Lorleza.Tests
 
             // as Devolucion.btnGuardar_Click does for "Saldo a favor"
             var devolucion = new Devolver { Cantidad = -150m, Comentarios = "", Metodo = "Saldo a favor" };
-            GuardarDatos.GuardarDevolucionParcial(c, devolucion, usuario);
             GuardarDatos.ActualizarSaldoAFavor(c.Cliente.Matricula, c.Cliente.SaldoAFavor - devolucion.Cantidad);
+            GuardarDatos.GuardarDevolucionParcial(c, devolucion, usuario);
 
             c = Lista(folio);
             Assert.Equal((150m, 250m), (c.Poliza.CantidadPagada, c.Cliente.SaldoAFavor));

@@ -103,15 +103,15 @@ namespace Lorleza.capturas.modificar
                 return;
             }
 
-            // The tolerance is 1, not 0, so a leftover of up to 1 still passes. Negative leftovers
-            // (returning more than was paid) also pass, because only amounts above 1 are blocked.
-            if (cantidadRestanteCliente > 1)
+            // The tolerance is 1, not 0, so a leftover of up to 1 still passes. A negative leftover
+            // (returning more than was paid) is blocked.
+            if (cantidadRestanteCliente > 1 || cantidadRestanteCliente < 0)
             {
                 MessageBox.Show("Verifica que la cantidad restante a devolver sea 0" );
                 return;
             }
 
-            if (cantidadRestanteProveedor > 1)
+            if (cantidadRestanteProveedor > 1 || cantidadRestanteProveedor < 0)
             {
                 MessageBox.Show("Verifica que la cantidad restande del proveedor sea 0");
                 return;
@@ -213,12 +213,18 @@ namespace Lorleza.capturas.modificar
                     GuardarDatos.GuardarDevolucion(saldoProveedor, saldoRA, captura.Id);
                 }
 
-                // Saving comes first, then this message, then the receipt. If receipt generation
-                // throws, the catch below reports a failure even though the cancellation is
-                // already stored.
+                // Saving comes first, then this message, then the receipt. The cancellation is
+                // already stored, so a failed receipt is reported on its own and still returns true.
                 MessageBox.Show("Captura cancelada exitosamente");
 
-                GenerarRecibo();
+                try
+                {
+                    GenerarRecibo();
+                }
+                catch
+                {
+                    MessageBox.Show("La captura se canceló, pero no se pudo generar el recibo");
+                }
 
                 return true;
             }

@@ -53,10 +53,10 @@ namespace Lorleza.capturas.modificar
         {
             try
             {
-                // A parse error and an amount over the maximum both fall into the outer catch,
-                // which shows the maximum-amount message either way.
+                // A parse error and an amount that is not above 0 or over the maximum all fall into
+                // the outer catch, which shows the allowed range either way.
                 decimal cantidad = decimal.Parse(txtCantidad.Text);
-                if (cantidad > capturaDevolucion.Poliza.CantidadPagada)
+                if (cantidad <= 0 || cantidad > capturaDevolucion.Poliza.CantidadPagada)
                 {
                     throw new Exception();
                 }
@@ -69,14 +69,16 @@ namespace Lorleza.capturas.modificar
 
                 try
                 {
-                    GuardarDatos.GuardarDevolucionParcial(capturaDevolucion, devolucion, idUsuario);
-
                     // The customer's credit balance is only updated for the credit method, and
-                    // only after the partial refund has been saved.
+                    // before the partial refund is saved: it is set from the balance read when the
+                    // window opened, so a retry after a failed save sets the same value again
+                    // instead of recording the refund twice.
                     if( devolucion.Metodo.Equals("Saldo a favor") )
                     {
                         GuardarDatos.ActualizarSaldoAFavor(capturaDevolucion.Cliente.Matricula, capturaDevolucion.Cliente.SaldoAFavor - devolucion.Cantidad);
                     }
+
+                    GuardarDatos.GuardarDevolucionParcial(capturaDevolucion, devolucion, idUsuario);
 
                     DialogResult = true;
                 }
@@ -87,7 +89,7 @@ namespace Lorleza.capturas.modificar
             }
             catch
             {
-                MessageBox.Show("La cantidad a devolver debe ser menor o igual a $" + capturaDevolucion.Poliza.CantidadPagada.ToString());
+                MessageBox.Show("La cantidad a devolver debe ser mayor a $0 y menor o igual a $" + capturaDevolucion.Poliza.CantidadPagada.ToString());
             }
         }
 

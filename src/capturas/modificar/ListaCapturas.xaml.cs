@@ -200,21 +200,19 @@ namespace Lorleza.capturas.modificar
                 }
                 if (aux.Proveedor.Tipo == "Magnicharter" || aux.Proveedor.Tipo == "Operadora")
                 {
-                    // This object is not assigned back to aux.Compra, so Operadora and
-                    // Magnicharter bookings reach Cancelacion with their original Compra.
                     CompraOpera m = new CompraOpera();
                     m.Total = aux.Compra.Total;
                     m.Subtotal = aux.Compra.Subtotal;
                     m.Comentarios = aux.Compra.Comentarios;
                     m.Dolar = aux.Compra.Dolar;
                     m.Id = aux.Compra.Id;
+                    aux.Compra = m;
                 }
                 Cancelacion dlg = new Cancelacion(aux, usuario.Id);
                 if (dlg.ShowDialog() == true)
                 {
-                    // On a confirmed cancel, the whole list is then reloaded from
-                    // ObtenerDatos.obtenerCapturas, so the visible grid no longer follows the
-                    // current page or search.
+                    // On a confirmed cancel, the current page is then reloaded, which also leaves
+                    // search mode.
                     listaCapturas.Remove(aux);
                     ActualizarPantalla();
                 }
@@ -400,8 +398,9 @@ namespace Lorleza.capturas.modificar
         }
         private void ActualizarPantalla()
         {
-            listaCapturas = ObtenerDatos.obtenerCapturas();
+            listaCapturas = Captura.Pagina(paginaActual, elementosPagina);
             ActualizarCapturas(listaCapturas);
+            ActualizarLabelPagina(paginaActual);
         }
 
 
@@ -460,6 +459,15 @@ namespace Lorleza.capturas.modificar
                         o.Dolar = aux.Compra.Dolar;
                         o.Id = aux.Compra.Id;
                         aux.Compra = o;
+                        if (aux.Proveedor.Tipo == "Magnicharter")
+                        {
+                            o.CargosExtra = ObtenerDatos.ObtenerCargosExtra(aux.Compra.Id);
+                        }
+
+                        if (aux.Proveedor.Tipo == "Operadora")
+                        {
+                            o.LoadItems();
+                        }
                     }
 
                     aux.Compra.Impuestos = ObtenerDatos.obtenerImpuestosCompra(aux.Compra.Id);
@@ -474,14 +482,12 @@ namespace Lorleza.capturas.modificar
                 }
                 else
                 {
-                    // On a cancelled refund dialog this disables the cancel button, and the refund
-                    // button stays enabled.
-                    btnBorrar.IsEnabled = false;
+                    btnDevolucion.IsEnabled = false;
                 }
             }
-            catch
+            catch (Exception d)
             {
-                MessageBox.Show("Seleccione una captura");
+                MessageBox.Show("Favor de informar de este error, informacion adicional:\n" + d.ToString());
             }
         }
     }
