@@ -185,6 +185,7 @@ namespace Lorleza.capturas.modificar
                     h.Dolar = aux.Compra.Dolar;
                     h.Id = aux.Compra.Id;
                     h.Tarifas = ObtenerDatos.obtenerReservacionesId(aux.Compra.Id);
+                    h.NombreReservacion = aux.Compra.NombreReservacion;
                     aux.Compra = h;
                 }
                 if (aux.Proveedor.Tipo == "Aerolinea" || aux.Proveedor.Tipo == "Autobuses")
@@ -206,6 +207,7 @@ namespace Lorleza.capturas.modificar
                     m.Comentarios = aux.Compra.Comentarios;
                     m.Dolar = aux.Compra.Dolar;
                     m.Id = aux.Compra.Id;
+                    m.NombreReservacion = aux.Compra.NombreReservacion;
                     aux.Compra = m;
                 }
                 Cancelacion dlg = new Cancelacion(aux, usuario.Id);
