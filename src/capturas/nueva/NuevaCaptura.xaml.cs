@@ -38,6 +38,8 @@ namespace Lorleza.capturas.nueva
 
         bool isAdmin;
 
+        decimal saldoAFavorDescontado;
+
         /// <summary>
         /// New sale: the list starts with three pages and the Servicios page is inserted at index 1
         /// only after a customer is accepted on the first Siguiente.
@@ -166,9 +168,9 @@ namespace Lorleza.capturas.nueva
                
                 frame.NavigationService.Navigate(listaPaginas[indicePaginaActual]);
 
-                // Only four steps exist, so index 3 (Validacion) disables Siguiente and index 0
-                // disables Anterior.
-                btnAnterior.IsEnabled = indicePaginaActual == 0 ? false : true;
+                // Only four steps exist, so index 3 (Validacion) disables Siguiente and the first
+                // step disables Anterior: index 0, or index 1 when editing so the saved client stays.
+                btnAnterior.IsEnabled = indicePaginaActual == (modoEditar ? 1 : 0) ? false : true;
                 btnSiguiente.IsEnabled = indicePaginaActual == 3 ? false : true;
                 
             }
@@ -237,8 +239,8 @@ namespace Lorleza.capturas.nueva
                     if (listaPaginas.Count == 3)
                         listaPaginas.Insert(1, new Servicios(cliente.Nombre, isAdmin));
                     // Back from the client step of a new sale, the service form takes the name of
-                    // the client now chosen. cambioNombre keeps the name first and then throws
-                    // while no supplier is chosen; the name still reaches the supplier's form.
+                    // the client now chosen. cambioNombre keeps the name even while no supplier is
+                    // chosen, so it still reaches the supplier's form made later.
                     else if (!modoEditar)
                     {
                         try { ((Servicios)listaPaginas[1]).cambioNombre(cliente.Nombre); } catch { }
@@ -246,6 +248,10 @@ namespace Lorleza.capturas.nueva
                     break;
                 case 2:
                     compra = ((Servicios)listaPaginas[1]).ReturnData();
+                    // Pago drops the payments of an earlier pass, so the balance they took is
+                    // given back before it is offered again.
+                    cliente.SaldoAFavor += saldoAFavorDescontado;
+                    saldoAFavorDescontado = 0;
                     ((Pago)listaPaginas[2]).ActualizarInfo(compra, cliente.SaldoAFavor);
                     break;
                 case 3:
@@ -262,6 +268,7 @@ namespace Lorleza.capturas.nueva
                         }
                     }
                     cliente.SaldoAFavor = cliente.SaldoAFavor - saldoAFavorAnterior;
+                    saldoAFavorDescontado = saldoAFavorAnterior;
                     Captura cap = new Captura
                     {
                         Cliente = cliente,
@@ -269,8 +276,10 @@ namespace Lorleza.capturas.nueva
                         Poliza = poliza,
                         Vendedor = usuario
                     };
-                    // Card commissions from the payment step are added to the purchase taxes so
-                    // the saved total includes the surcharge.
+                    // Card commissions from the payment step are added to a copy of the purchase
+                    // taxes so the saved total includes the surcharge, while the service form's
+                    // own list stays without it if the user goes back.
+                    cap.Compra.Impuestos = new List<Impuesto>(cap.Compra.Impuestos);
                     foreach (Impuesto i in cap.Poliza.Comisiones)
                     {
                         cap.Compra.Impuestos.Add(i);

@@ -92,8 +92,10 @@ namespace Lorleza.capturas.nueva
             try
             {
                 // Rebuilt from scratch on each entry to the step, so payments added before leaving
-                // are discarded and only pagosAnteriores are carried over.
+                // are discarded with their commissions and only pagosAnteriores are carried over.
                 listaPagos = new List<Pagar>();
+                comisiones = new List<Impuesto>();
+                ActualizarTablaComisiones();
                 this.compra = compra;
 
                 
@@ -414,7 +416,7 @@ namespace Lorleza.capturas.nueva
 
         /// <summary>
         /// Adds porcentaje percent to the amount and raises both the purchase total and the local
-        /// total by the same commission, e.g. 1000 at 3% pays 1030 and the total grows by 30, so
+        /// total by the commission, e.g. 1000 at 3% pays 1030 and the total grows by 30, so
         /// restante is unchanged by the surcharge.
         /// </summary>
         private decimal AgregarComision(decimal porcentaje, decimal cantidad)
@@ -429,7 +431,11 @@ namespace Lorleza.capturas.nueva
                 cantidadAPagar.ToString("C"));
 
 
-            total = compra.Total = compra.Total + comision;
+            // The commission is in pesos; a dollar purchase takes it at the current rate, e.g. 60
+            // at rate 20 adds 3 to the purchase and 60 to the peso total.
+            decimal comisionCompra = compra.Dolar ? comision / tipoCambio : comision;
+            compra.Total = compra.Total + comisionCompra;
+            total = total + comision;
 
 
             
@@ -438,7 +444,7 @@ namespace Lorleza.capturas.nueva
             {
                 Id = countComision,
                 Nombre = "Comisión pago "+porcentajeComision,
-                Cantidad = comision,
+                Cantidad = comisionCompra,
                 Agregar = true
         }) ;
             ActualizarLbTotal();
@@ -481,7 +487,8 @@ namespace Lorleza.capturas.nueva
         {
             // Reverses AgregarComision on both the purchase and the local total so restante stays
             // consistent.
-            total = compra.Total = compra.Total - comisionABorrar._cantidad;
+            compra.Total = compra.Total - comisionABorrar._cantidad;
+            total = total - (compra.Dolar ? comisionABorrar._cantidad * tipoCambio : comisionABorrar._cantidad);
 
             comisiones.Remove(comisionABorrar);
 
