@@ -225,8 +225,8 @@ namespace Lorleza.capturas.nueva
 
         public Compra ReturnData()
         {
-            // Only these five types produce a purchase. Any other type throws, even if PageOtros
-            // was loaded for it.
+            // Any type not listed here takes its purchase from PageOtros, as the selection loaded
+            // it.
             switch (proveedorSeleccionado.Tipo)
             {
                 case "Autobuses":
@@ -246,11 +246,10 @@ namespace Lorleza.capturas.nueva
                     RegistrarCompra(compraOpera);
                     break;
                 case "Magnicharter":
+                default:
                     CompraOpera compraOtros = pageOtros.ReturnData();
                     RegistrarCompra(compraOtros);
                     break;
-                default:
-                    throw new Exception();
             }
             // The placeholder text is never stored as a comment. If the user left it untouched,
             // the purchase gets an empty string.
@@ -269,7 +268,7 @@ namespace Lorleza.capturas.nueva
         public void cambioNombre(string nombre)
         {
             nombreCliente = nombre;
-            switch (proveedorSeleccionado.Tipo)
+            switch (proveedorSeleccionado?.Tipo)
             {
                 case "Autobuses":
                     pagePasajero.cambioNombre(nombre);
@@ -284,7 +283,7 @@ namespace Lorleza.capturas.nueva
                     pageOpera.cambioNombre(nombre);
                     break;
                 default:
-                    pageOtros.cambioNombre(nombre);
+                    pageOtros?.cambioNombre(nombre);
                     break;
             }
         }
