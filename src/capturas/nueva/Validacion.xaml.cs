@@ -73,7 +73,7 @@ namespace Lorleza.capturas.nueva
             lbPagado.Content = "Pagado : " + captura.Poliza.CantidadPagada.ToString("C");
             lbRestante.Content = "Saldo restante : " + captura.Poliza.CantidadRestante.ToString("C");
             if(captura.Poliza.Anticipo)
-                lbLiquida.Content = "Fecha limite de pago : " + captura.Poliza.FechaLimite.ToString().Substring(0, 10);
+                lbLiquida.Content = "Fecha limite de pago : " + captura.Poliza.FechaLimite.ToString("dd/MM/yyyy");
             else
                 lbLiquida.Content = "";
         }
@@ -144,7 +144,8 @@ namespace Lorleza.capturas.nueva
             try
             {
                 // Any earlier temp.pdf is removed first; a failed delete (for example the file
-                // held open by a viewer) is ignored and the save below then reports the error.
+                // held open by a viewer) is ignored and the save below then reports the error and
+                // rethrows it, so the caller does not open or copy the earlier voucher.
                 File.Delete("temp.pdf");
             }
             catch
@@ -161,6 +162,7 @@ namespace Lorleza.capturas.nueva
             catch
             {
                 MessageBox.Show("Error al guardar el documento.");
+                throw;
             }
         }
         /// <summary>
@@ -731,15 +733,24 @@ namespace Lorleza.capturas.nueva
             if (result == true)
             {
                 // Overwrites the chosen file; it copies whatever temp.pdf currently holds.
-                File.Copy("temp.pdf", dialog.FileName, true);
+                try
+                {
+                    File.Copy("temp.pdf", dialog.FileName, true);
+                }
+                catch
+                {
+                    MessageBox.Show("Error al guardar el documento.");
+                }
             }
         }
         private void BtnConfirmar_Click(object sender, RoutedEventArgs e)
         {
+            // Set once the capture is stored, so a later failure does not offer Confirmar again.
+            bool guardada = false;
             try
             {
                 // Disabled first so a second click cannot save the capture twice while the work
-                // runs; it is re-enabled only on failure, since success hides the button instead.
+                // runs; it is re-enabled only when storing fails, since success hides the button.
                 btnConfirmar.IsEnabled = false;
                 // Only a brand-new capture (neither editing nor adding a payment) gets a fresh
                 // folio from ObtenerId; every other path reuses captura.Id so the stored record
@@ -751,6 +762,7 @@ namespace Lorleza.capturas.nueva
                     try
                     {
                         GuardarDatos.GuardarCaptura(ds, captura, modoEditar, dsViejo);
+                        guardada = true;
                         lbFolio.Content = ds;
 
                         // The seller value is swapped for the name returned by
@@ -764,10 +776,10 @@ namespace Lorleza.capturas.nueva
                     catch (Exception ex)
                     {
                         // If saving, naming the seller or building the PDF fails, the folio taken
-                        // by ObtenerId is handed back before the error is rethrown, so a failed
-                        // confirmation does not consume a number. The rethrow resets the stack
-                        // trace; the outer handler shows ex.ToString(), so the trace seen there
-                        // starts here.
+                        // by ObtenerId is handed back before the error is rethrown, unless a
+                        // capture is already stored under it (_decrementoId checks). The rethrow
+                        // resets the stack trace; the outer handler shows ex.ToString(), so the
+                        // trace seen there starts here.
                         ObtenerDatos.DecrementoId();
                         throw ex;
                     }
@@ -783,6 +795,7 @@ namespace Lorleza.capturas.nueva
                         GuardarDatos.GuardarCaptura(ds, captura, modoEditar, ds);
                     else
                         GuardarDatos.NuevoPago(captura, captura.Poliza.Id, true, false);
+                    guardada = true;
                     lbFolio.Content = ds;
 
                     try
@@ -803,7 +816,7 @@ namespace Lorleza.capturas.nueva
                 }
                 
                 // These parent lookups run after the PDF is opened; if either throws, the outer
-                // handler reports a save error and re-enables Confirmar even though the data was
+                // handler reports the error and keeps Confirmar disabled, since the data was
                 // already stored.
                 GetParents.GetParent<Lorleza.PopUp>(this).SetInitPage();
                 GetParents.GetParent<NuevaCaptura>(this).DesabilitarAtras();
@@ -815,8 +828,8 @@ namespace Lorleza.capturas.nueva
             }
             catch (Exception ex)
             {
-                btnConfirmar.IsEnabled = true;
-                MessageBox.Show("Error al guardar la captura, informacion adicional: \n" + ex.ToString());
+                btnConfirmar.IsEnabled = !guardada;
+                MessageBox.Show((guardada ? "La captura " + ds + " se guardó, pero ocurrió un error después de guardarla" : "Error al guardar la captura") + ", informacion adicional: \n" + ex.ToString());
             }
         }
         private void BtnFinalizar_Click(object sender, RoutedEventArgs e)
