@@ -113,7 +113,7 @@ namespace Lorleza.capturas.nueva
                     this.resultados = cliente.BuscarClientePorNombre(txtBuscarNombre.Text);
                     if(resultados == null)
                     {
-                        // Leaves the form unchanged by jumping to the empty catch below.
+                        // Leaves the form unchanged by jumping to the catch below, which reports it.
                         throw new Exception();
                     }
                     txtBuscar.Text = "";
@@ -121,7 +121,8 @@ namespace Lorleza.capturas.nueva
                 else
                 {
                     cliente.BuscarClientePorMatricula(mat);
-                    
+                    // A matricula search has no list, so a miss does not show an earlier name search.
+                    this.resultados = new List<Cliente>();
                 }
                 formulario.ForEach(LimpiarFormulario);
                 // A null Matricula means no single client was found, so the result grid is shown
@@ -149,7 +150,9 @@ namespace Lorleza.capturas.nueva
                 txtBuscarNombre.Text = "";
             }
             catch
-            { }
+            {
+                MessageBox.Show("No se pudo realizar la búsqueda del cliente.");
+            }
         }
 
         private void BtnNuevo_Click(object sender, RoutedEventArgs e)

@@ -79,6 +79,7 @@ namespace Lorleza.capturas.nueva.auxiliar
             if (nuevoPago)
             {
                 btnTarifaAgregar.IsEnabled = false;
+                btnExtraAgregar.IsEnabled = false;
                 btnExtraBorrar.IsEnabled = false;
             }
 
@@ -543,12 +544,14 @@ namespace Lorleza.capturas.nueva.auxiliar
 
         private void DataImpuestos_RowEditEnding(object sender, System.Windows.Controls.DataGridRowEditEndingEventArgs e)
         {
-            CalcularTotal();
+            // RowEditEnding comes before the edit is committed, so the recalculation waits for it.
+            Dispatcher.BeginInvoke(new Action(CalcularTotal), System.Windows.Threading.DispatcherPriority.Background);
         }
 
         private void DataExtras_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
-            ActualizarExtras();
+            // RowEditEnding comes before the edit is committed, so the recalculation waits for it.
+            Dispatcher.BeginInvoke(new Action(() => { ActualizarExtras(); CalcularTotal(); }), System.Windows.Threading.DispatcherPriority.Background);
         }
 
         private void cbExtras_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -186,7 +186,8 @@ namespace Lorleza.capturas.nueva.auxiliar
 
         private void DataImpuestos_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
-            CalcularTotal();
+            // RowEditEnding comes before the edit is committed, so the recalculation waits for it.
+            Dispatcher.BeginInvoke(new Action(CalcularTotal), System.Windows.Threading.DispatcherPriority.Background);
         }
 
         public void cambioNombre(string nombre)
@@ -265,7 +266,8 @@ namespace Lorleza.capturas.nueva.auxiliar
 
         private void DataItems_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
-            ActualizarItems();
+            // RowEditEnding comes before the edit is committed, so the recalculation waits for it.
+            Dispatcher.BeginInvoke(new Action(ActualizarItems), System.Windows.Threading.DispatcherPriority.Background);
         }
     }
 }

@@ -506,7 +506,8 @@ namespace Lorleza.capturas.nueva.auxiliar
 
         private void DataImpuestos_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
-            CalcularTotal();
+            // RowEditEnding comes before the edit is committed, so the recalculation waits for it.
+            Dispatcher.BeginInvoke(new Action(CalcularTotal), System.Windows.Threading.DispatcherPriority.Background);
         }
 
         private void txtDestino_GotFocus(object sender, RoutedEventArgs e)
@@ -527,7 +528,8 @@ namespace Lorleza.capturas.nueva.auxiliar
 
         private void DataPasajeros_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
-            CalcularTotal();
+            // RowEditEnding comes before the edit is committed, so the recalculation waits for it.
+            Dispatcher.BeginInvoke(new Action(CalcularTotal), System.Windows.Threading.DispatcherPriority.Background);
         }
 
         private void cbFechaAbierta_Click(object sender, RoutedEventArgs e)
