@@ -295,9 +295,10 @@ namespace Lorleza.capturas.modificar
                             o.LoadItems();
                         }
                     }
-                    // Payments are appended to the existing ListaPagos. Each modify run on the
-                    // same Captura object adds them again. Unlike the print path, this list is not
-                    // cleared afterwards.
+                    // Payments are loaded into ListaPagos, emptied first so that payments left by an
+                    // earlier print that failed are not counted twice. Unlike the print path, this
+                    // list is not cleared afterwards.
+                    c.Poliza.ListaPagos.Clear();
                     c.Poliza.ListaPagos.AddRange(ObtenerDatos.obtenerListaPagos(c.Poliza.Id));
                     PopUp dg = new PopUp(new nueva.NuevaCaptura(usuario.Alias, c, pendientes, isAdmin));
                     bool? resultado = dg.ShowDialog();
@@ -380,6 +381,7 @@ namespace Lorleza.capturas.modificar
                 // Taxes, payments and capture date must be loaded onto aux before Validacion
                 // builds the document from it.
                 aux.Compra.Impuestos = ObtenerDatos.obtenerImpuestosCompra(aux.Compra.Id);
+                aux.Poliza.ListaPagos.Clear();
                 aux.Poliza.ListaPagos.AddRange(ObtenerDatos.obtenerListaPagos(aux.Poliza.Id));
                 aux.Fecha = ObtenerDatos.obtenerFechaCaptura(aux.Id);
                 capturas.nueva.Validacion v = new capturas.nueva.Validacion();
@@ -473,6 +475,7 @@ namespace Lorleza.capturas.modificar
                     }
 
                     aux.Compra.Impuestos = ObtenerDatos.obtenerImpuestosCompra(aux.Compra.Id);
+                    aux.Poliza.ListaPagos.Clear();
                     aux.Poliza.ListaPagos.AddRange(ObtenerDatos.obtenerListaPagos(aux.Poliza.Id));
                     aux.Fecha = ObtenerDatos.obtenerFechaCaptura(aux.Id);
                     capturas.nueva.Validacion v = new capturas.nueva.Validacion();
