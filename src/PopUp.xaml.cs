@@ -15,8 +15,8 @@ namespace Lorleza
             InitializeComponent();
             this.initPage = initPage;
 
-            //Agranda la ventana si es menú de configuración 
-            if (MinWidth > 1000) frame.MinWidth = 1292;
+            //Agranda la ventana si es menú de configuración (MinWidth se asigna después del constructor)
+            Loaded += (s, e) => { if (MinWidth > 1000) frame.MinWidth = 1292; };
 
             this.Title = initPage.Title; //El titulo de la ventana es el mismo que el de la página creada
 
