@@ -126,7 +126,8 @@ namespace Lorleza.capturas.nueva
                 }
                 formulario.ForEach(LimpiarFormulario);
                 // A null Matricula means no single client was found, so the result grid is shown
-                // instead.
+                // instead, unless nobody was found: Cliente has said so and the page stays on its
+                // search.
                 if (cliente.Matricula != null)
                 {
                     LlenarFormulario(cliente);
@@ -137,7 +138,7 @@ namespace Lorleza.capturas.nueva
                 {
                     CambiarEstadoBotonEditar(false);
 
-                    gridResultados.Visibility = Visibility.Visible;
+                    gridResultados.Visibility = resultados.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
                     dataResultados.ItemsSource = this.resultados;
 
                     // Stays disabled until a row is selected, which keeps SelectedItem from being
