@@ -325,7 +325,7 @@ namespace Lorleza.capturas.modificar
 
             linea += sumaY;
 
-            gfx.DrawString("Tipo : " + Convert.ToString(captura.Compra.Proveedor.Tipo) + " - Nombre : " + captura.Compra.Proveedor.Nombre, font4, XBrushes.Black,
+            gfx.DrawString("Tipo : " + captura.Compra.Proveedor.Tipo + " - Nombre : " + captura.Compra.Proveedor.Nombre, font4, XBrushes.Black,
                 new XRect(20, linea, page.Width, page.Height),
                 XStringFormats.TopLeft);
 
