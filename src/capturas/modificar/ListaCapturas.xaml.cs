@@ -224,9 +224,9 @@ namespace Lorleza.capturas.modificar
                 }
 
             }
-            catch (Exception p)
+            catch (Exception ex)
             {
-                MessageBox.Show("Favor de informar de este error, informacion adicional:\n" + p.ToString());
+                MessageBox.Show("Favor de informar de este error, informacion adicional:\n" + ex.ToString());
                 btnBorrar.IsEnabled = false;
             }
         }
@@ -310,9 +310,9 @@ namespace Lorleza.capturas.modificar
                     }
                 }
             }
-            catch(Exception u)
+            catch(Exception ex)
             {
-                MessageBox.Show("Selecciona una captura para modificar\n" + u.ToString());
+                MessageBox.Show("Selecciona una captura para modificar\n" + ex.ToString());
                 btnModificar.IsEnabled = false;
             }
         }
@@ -395,9 +395,9 @@ namespace Lorleza.capturas.modificar
                 // duplicates.
                 aux.Poliza.ListaPagos.Clear();
             }
-            catch(Exception h)
+            catch(Exception ex)
             {
-                MessageBox.Show("Selecciona una captura\n" + h.ToString());
+                MessageBox.Show("Selecciona una captura\n" + ex.ToString());
             }
         }
         private void ActualizarPantalla()
@@ -490,9 +490,9 @@ namespace Lorleza.capturas.modificar
                     btnDevolucion.IsEnabled = false;
                 }
             }
-            catch (Exception d)
+            catch (Exception ex)
             {
-                MessageBox.Show("Favor de informar de este error, informacion adicional:\n" + d.ToString());
+                MessageBox.Show("Favor de informar de este error, informacion adicional:\n" + ex.ToString());
             }
         }
     }
