@@ -7,7 +7,7 @@ using System.Windows.Documents;
 namespace Lorleza.config
 {
     /// <summary>
-    /// Lógica de interacción para CopiarTarifa.xaml
+    /// Lógica de interacción para CopiarTemporada.xaml
     /// </summary>
     public partial class CopiarTemporada : Window
     {
