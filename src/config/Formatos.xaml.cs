@@ -31,7 +31,7 @@ namespace Lorleza.config
 
         private void BtnAceptar_Click(object sender, RoutedEventArgs e)
         {
-            List<string> forCambiar = new List<string>()
+            List<string> titulos = new List<string>()
             {
                 txtEmpresa.Text,
                 txtSubtitulo.Text,
@@ -41,7 +41,7 @@ namespace Lorleza.config
                 txtTelefono.Text
             };
 
-            List<string> comisions = new List<string>()
+            List<string> comisiones = new List<string>()
             {
                 txtDebito.Text,
                 txtCredito.Text,
@@ -49,7 +49,7 @@ namespace Lorleza.config
                 txtSeisMeses.Text
             };
 
-            foreach(string n in comisions)
+            foreach(string n in comisiones)
             {
                 try
                 {
@@ -63,8 +63,8 @@ namespace Lorleza.config
                 }
             }
 
-            ObtenerDatos.ActualizarTitulos(forCambiar);
-            ObtenerDatos.ActualizarComisiones(comisions);
+            ObtenerDatos.ActualizarTitulos(titulos);
+            ObtenerDatos.ActualizarComisiones(comisiones);
             MessageBox.Show("Cambios registrados con éxito");
         }
     }
