@@ -183,10 +183,10 @@ namespace Lorleza.config
         {
             // Stays null when nothing is selected or cbCategoria has been set to null (suppliers
             // that are not hotels).
-            string categoriaPostFixed = null;
+            string categoria = null;
             try
             {
-                categoriaPostFixed = cbCategoria.SelectedItem.ToString();
+                categoria = cbCategoria.SelectedItem.ToString();
             }
             catch
             {
@@ -217,7 +217,7 @@ namespace Lorleza.config
                     Bancos = bancos,
                     Impuestos = impuestos,
                     Contrato = contrato,
-                    Categoria = categoriaPostFixed
+                    Categoria = categoria
                 };
                 // The supplier is updated first, then the removed child rows are deleted. Id 0
                 // marks a row that was never saved, so it has nothing to delete. If any step
