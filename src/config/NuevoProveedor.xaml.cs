@@ -98,8 +98,8 @@ namespace Lorleza.config
             };
             cbTipo.ItemsSource = tipos;
             // This fires cbTipo_SelectionChanged while cbCategoria still exists, and the handler
-            // loads the default taxes. Line 125 must run after it so the saved taxes replace those
-            // defaults.
+            // loads the default taxes. The assignment of proveedor.Impuestos below must run after it
+            // so the saved taxes replace those defaults.
             cbTipo.SelectedIndex = 0;
             cbTipo.IsEnabled = false;
             if(proveedor.Tipo == "Hotel")
