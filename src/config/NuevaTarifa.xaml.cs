@@ -817,7 +817,7 @@ namespace Lorleza.config
                 sEditadas.Add(listaServicios.IndexOf((ServicioExtra)e.Row.Item));
         }
 
-        private void copiarTemporada(object sender, RoutedEventArgs e)
+        private void btnEditarTemp_Click(object sender, RoutedEventArgs e)
         {
             Temporada temporada = (Temporada)((Button)e.Source).DataContext;
             int index = -1;
