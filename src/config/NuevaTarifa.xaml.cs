@@ -366,16 +366,14 @@ namespace Lorleza.config
             {
                 foreach (Temporada temporadas in temporadasLocal)
                 {
-                    DateTime inicio2 = inicio;
-                    DateTime final2 = final;
-                    if ((inicio2 >= temporadas.FechaInicio && inicio2 <= temporadas.FechaFinal) || (final2 >= temporadas.FechaInicio && final2 <= temporadas.FechaFinal))
+                    if ((inicio >= temporadas.FechaInicio && inicio <= temporadas.FechaFinal) || (final >= temporadas.FechaInicio && final <= temporadas.FechaFinal))
                     {
                         f = 1;
                     }
                     else
                     {
-                        if ((temporadas.FechaInicio >= inicio2 && temporadas.FechaInicio <= final2) ||
-                            (temporadas.FechaFinal >= inicio2 && temporadas.FechaFinal <= final2))
+                        if ((temporadas.FechaInicio >= inicio && temporadas.FechaInicio <= final) ||
+                            (temporadas.FechaFinal >= inicio && temporadas.FechaFinal <= final))
                         {
                             f = 1;
                         }
