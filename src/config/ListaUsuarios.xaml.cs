@@ -178,10 +178,10 @@ namespace Lorleza.config
             HabilitarBotones(true);
         }
 
-        private void HabilitarBotones(bool s)
+        private void HabilitarBotones(bool habilitar)
         {
-            btnEditar.IsEnabled = btnBorrar.IsEnabled = s;
-            if (s)
+            btnEditar.IsEnabled = btnBorrar.IsEnabled = habilitar;
+            if (habilitar)
             {
                 btnEditar.Foreground=btnBorrar.Foreground = Brushes.White;
             }
