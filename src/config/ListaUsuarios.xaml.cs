@@ -212,8 +212,7 @@ namespace Lorleza.config
         {
             try
             {
-                Usuario u = new Usuario();
-                u = (Usuario)dataUsuarios.SelectedItem;
+                Usuario u = (Usuario)dataUsuarios.SelectedItem;
 
                 editar = u;
                 modo = "Editar";
