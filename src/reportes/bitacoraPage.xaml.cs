@@ -11,7 +11,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace Lorleza.reportes
 {
     /// <summary>
-    /// Lógica de interacción para bitacora.xaml
+    /// Lógica de interacción para bitacoraPage.xaml
     /// </summary>
     public partial class BitacoraPage : Page
     {
