@@ -117,45 +117,45 @@ namespace Lorleza.reportes
                 header.Font.Bold = true;
                 header.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.LightBlue);
 
-                var cjj = 2;
+                var fila = 2;
 
-                // Each booking writes its DS once on its first row; payment rows advance cjj, and a
+                // Each booking writes its DS once on its first row; payment rows advance fila, and a
                 // booking with no payments still takes its own row.
                 for (int i = 0; i < listaReporte.Count; i++)
                 {
-                    var filaDs = cjj;
-                    hoja.Cells[cjj, 1] = listaReporte[i].Ds;
+                    var filaDs = fila;
+                    hoja.Cells[fila, 1] = listaReporte[i].Ds;
                     foreach (var pago in listaReporte[i].ListaPagosFueraTiempo)
                     {
-                        hoja.Cells[cjj, 2] = pago.Forma;
-                        hoja.Cells[cjj, 3] = pago.Cantidad.ToString("C");
-                        hoja.Cells[cjj, 4] = pago.FechaPago.ToString("dd/MM/yyyy HH:mm:ss");
-                        cjj++;
+                        hoja.Cells[fila, 2] = pago.Forma;
+                        hoja.Cells[fila, 3] = pago.Cantidad.ToString("C");
+                        hoja.Cells[fila, 4] = pago.FechaPago.ToString("dd/MM/yyyy HH:mm:ss");
+                        fila++;
                     }
                     foreach (var pago in listaReporte[i].ListaPagos)
                     {
-                        hoja.Cells[cjj, 2] = pago.Forma;
-                        hoja.Cells[cjj, 3] = pago.Cantidad.ToString("C");
-                        hoja.Cells[cjj, 4] = pago.FechaPago.ToString("dd/MM/yyyy HH:mm:ss");
-                        cjj++;
+                        hoja.Cells[fila, 2] = pago.Forma;
+                        hoja.Cells[fila, 3] = pago.Cantidad.ToString("C");
+                        hoja.Cells[fila, 4] = pago.FechaPago.ToString("dd/MM/yyyy HH:mm:ss");
+                        fila++;
                     }
                     // Future payments are listed for reference but marked in red as not included, so
                     // they must not feed any total on the second sheet.
                     foreach (var pago in listaReporte[i].ListaPagosFuturos)
                     {
-                        hoja.Cells[cjj, 2] = pago.Forma;
-                        hoja.Cells[cjj, 3] = pago.Cantidad.ToString("C");
-                        hoja.Cells[cjj, 4] = pago.FechaPago.ToString("dd/MM/yyyy HH:mm:ss");
-                        hoja.Cells[cjj, 5] = "NO INCLUIDO EN REPORTE";
-                        var row = hoja.Range[hoja.Cells[cjj, 1], hoja.Cells[cjj, 5]];
+                        hoja.Cells[fila, 2] = pago.Forma;
+                        hoja.Cells[fila, 3] = pago.Cantidad.ToString("C");
+                        hoja.Cells[fila, 4] = pago.FechaPago.ToString("dd/MM/yyyy HH:mm:ss");
+                        hoja.Cells[fila, 5] = "NO INCLUIDO EN REPORTE";
+                        var row = hoja.Range[hoja.Cells[fila, 1], hoja.Cells[fila, 5]];
                         row.Font.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(156, 0, 6));
                         row.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(255, 199, 199));
-                        cjj++;
+                        fila++;
                     }
-                    if (cjj == filaDs) cjj++;
+                    if (fila == filaDs) fila++;
                 }
                 // AutoFit only needs one row per column to act on whole columns, so sizing by booking
-                // count rather than by cjj still fits every payment row.
+                // count rather than by fila still fits every payment row.
                 var fullrange = hoja.Range[hoja.Cells[1, 1], hoja.Cells[listaReporte.Count + 1, 5]];
                 fullrange.EntireColumn.AutoFit();
 
