@@ -170,7 +170,7 @@ namespace Lorleza.reportes
                 hoja2.Cells[6, 1] = "PROVEEDOR: " + nombreProveedor;
                 hoja2.Range[hoja2.Cells[6, 1], hoja2.Cells[6, 3]].Merge();
 
-                string[] colums =
+                string[] columns =
                 {
                     "Captura",
                     "Fecha",
@@ -188,11 +188,11 @@ namespace Lorleza.reportes
                     "Pago operadora  "
                 };
 
-                for (int i = 0; i < colums.Length; i++)
+                for (int i = 0; i < columns.Length; i++)
                 {
-                    hoja2.Cells[8, i + 1] = colums[i];
+                    hoja2.Cells[8, i + 1] = columns[i];
                 }
-                var header2 = hoja2.Range[hoja2.Cells[8, 1], hoja2.Cells[8, colums.Length]];
+                var header2 = hoja2.Range[hoja2.Cells[8, 1], hoja2.Cells[8, columns.Length]];
                 header2.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.LightBlue);
                 header2.Font.Bold = true;
 
