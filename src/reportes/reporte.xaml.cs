@@ -35,9 +35,9 @@ namespace Lorleza.reportes
             List<Cliente> listaCliente = ObtenerDatos.obtenerClientes();
 
             // Placeholder entry at index 0. The search treats index 0 as "no client filter".
-            Cliente gg = new Cliente();
-            gg.Nombre = "TODOS";
-            listaCliente.Insert(0,gg);
+            Cliente todos = new Cliente();
+            todos.Nombre = "TODOS";
+            listaCliente.Insert(0,todos);
 
             cbCliente.ItemsSource = listaCliente;
             cbProveedor.ItemsSource = ObtenerDatos.ObtenerNombresProveedores();
