@@ -134,7 +134,7 @@ namespace Lorleza.reportes
                 decimal totalVentas = 0;
                 decimal cantVentas = 0;
                 decimal pendiente = 0;
-                decimal totalPoliza = 0;
+                decimal ventasPendientes = 0;
                 decimal ra = 0;
                 String nombre = ventasPorUsuario[0].usuario.Nombre;
 
@@ -147,7 +147,7 @@ namespace Lorleza.reportes
                         // "pendientes" counts sales with a nonzero balance, not an amount.
                         if (venta.cantidadPendiente != 0)
                         {
-                            totalPoliza++;
+                            ventasPendientes++;
                         }
                         try
                         {
@@ -170,7 +170,7 @@ namespace Lorleza.reportes
                 fila["totalVentas"] = totalVentas;
                 fila["cantVentas"] = cantVentas;
                 fila["saldoPendiente"] = pendiente;
-                fila["pendientes"] = totalPoliza;
+                fila["pendientes"] = ventasPendientes;
                 fila["ra"] = ra;
 
                 dt.Rows.Add(fila);
