@@ -221,7 +221,7 @@ namespace Lorleza.reportes
             }
             // The free-text supplier filter applies only when no supplier is picked in the combo.
             // It matches as a substring.
-            if (txtProveedor.Text.ToString() != "" && cbProveedor.SelectedIndex == -1)
+            if (txtProveedor.Text != "" && cbProveedor.SelectedIndex == -1)
             {
                 String prov = " T7.nombre LIKE '%" + MySqlHelper.EscapeString(txtProveedor.Text) + "%'";
                 if (betweenSql.Equals(""))
