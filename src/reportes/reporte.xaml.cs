@@ -35,9 +35,9 @@ namespace Lorleza.reportes
             List<Cliente> listaCliente = ObtenerDatos.obtenerClientes();
 
             // Placeholder entry at index 0. The search treats index 0 as "no client filter".
-            Cliente gg = new Cliente();
-            gg.Nombre = "TODOS";
-            listaCliente.Insert(0,gg);
+            Cliente todos = new Cliente();
+            todos.Nombre = "TODOS";
+            listaCliente.Insert(0,todos);
 
             cbCliente.ItemsSource = listaCliente;
             cbProveedor.ItemsSource = ObtenerDatos.ObtenerNombresProveedores();
@@ -134,7 +134,7 @@ namespace Lorleza.reportes
                 decimal totalVentas = 0;
                 decimal cantVentas = 0;
                 decimal pendiente = 0;
-                decimal totalPoliza = 0;
+                decimal ventasPendientes = 0;
                 decimal ra = 0;
                 String nombre = ventasPorUsuario[0].usuario.Nombre;
 
@@ -147,7 +147,7 @@ namespace Lorleza.reportes
                         // "pendientes" counts sales with a nonzero balance, not an amount.
                         if (venta.cantidadPendiente != 0)
                         {
-                            totalPoliza++;
+                            ventasPendientes++;
                         }
                         try
                         {
@@ -170,7 +170,7 @@ namespace Lorleza.reportes
                 fila["totalVentas"] = totalVentas;
                 fila["cantVentas"] = cantVentas;
                 fila["saldoPendiente"] = pendiente;
-                fila["pendientes"] = totalPoliza;
+                fila["pendientes"] = ventasPendientes;
                 fila["ra"] = ra;
 
                 dt.Rows.Add(fila);
@@ -221,7 +221,7 @@ namespace Lorleza.reportes
             }
             // The free-text supplier filter applies only when no supplier is picked in the combo.
             // It matches as a substring.
-            if (txtProveedor.Text.ToString() != "" && cbProveedor.SelectedIndex == -1)
+            if (txtProveedor.Text != "" && cbProveedor.SelectedIndex == -1)
             {
                 String prov = " T7.nombre LIKE '%" + MySqlHelper.EscapeString(txtProveedor.Text) + "%'";
                 if (betweenSql.Equals(""))
