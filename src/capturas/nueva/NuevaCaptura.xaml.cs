@@ -64,7 +64,6 @@ namespace Lorleza.capturas.nueva
             };
             
             nuevoPago = false;        
-            Cliente cli = new Cliente();
         }
 
         /// <summary>
@@ -86,11 +85,6 @@ namespace Lorleza.capturas.nueva
             modoEditar = true;
 
             nuevoPago = pagoFinal;
-
-            if (captura.Poliza != null)
-            {
-                decimal cantidadPagada = captura.Poliza.CantidadPagada;
-            }
 
             capturaAntigua = captura;
 
