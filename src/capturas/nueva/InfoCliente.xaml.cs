@@ -25,7 +25,7 @@ namespace Lorleza.capturas.nueva
             
             // The order of this list does not matter. It is only used to enable, disable or clear
             // every field at once.
-            var list = new List<TextBox>() { txtMatricula,
+            this.formulario = new List<TextBox>() { txtMatricula,
                                             txtAdscripcion,
                                             txtNombre,
                                             txtDireccion,
@@ -38,7 +38,6 @@ namespace Lorleza.capturas.nueva
                                             txtComentarios,
                                             txtCelular
                                             };
-            this.formulario = list;
 
             txtComentarios.Visibility = Visibility.Collapsed;
 
@@ -66,7 +65,7 @@ namespace Lorleza.capturas.nueva
 
             LlenarFormulario(cliente);
 
-            var list = new List<TextBox>() { txtMatricula,
+            this.formulario = new List<TextBox>() { txtMatricula,
                                             txtAdscripcion,
                                             txtNombre,
                                             txtDireccion,
@@ -79,7 +78,6 @@ namespace Lorleza.capturas.nueva
                                             txtComentarios,
                                             txtCelular
                                             };
-            this.formulario = list;
 
             formulario.ForEach(DesactivarFormulario);
 
