@@ -239,9 +239,9 @@ namespace Lorleza.capturas.nueva
         /// <summary>
         /// Ignores its parameter and replaces the field.
         /// </summary>
-        private void LimpiarObjetoCliente(Cliente cliete)
+        private void LimpiarObjetoCliente(Cliente cliente)
         {
-            cliente = new Cliente();
+            this.cliente = new Cliente();
         }
 
         private void LimpiarFormulario(TextBox txt)
