@@ -45,13 +45,13 @@ namespace Lorleza.capturas.nueva
             dsViejo = antiguo;
             nuevoPago = pagoFinal;
         }
-        public void ActualizarCaptura(Captura captura, bool isImprmir = false)
+        public void ActualizarCaptura(Captura captura, bool isImprimir = false)
         {
             this.captura = captura;
 
-            // When isImprmir is true only the capture is replaced; the labels and buttons keep
+            // When isImprimir is true only the capture is replaced; the labels and buttons keep
             // their current state, so the caller is expected to print.
-            if (!isImprmir)
+            if (!isImprimir)
             {
                 ActualizarLabels();
                 btnGuardar.Visibility = Visibility.Hidden;
