@@ -329,12 +329,12 @@ namespace Lorleza.capturas.nueva
                     XStringFormats.TopLeft);
                     linea += interlineado;
 
-                    string extraTas = ((classes.compras.CompraHotel)compra).ServicioDatos();
-                    string[] arglines = extraTas.Split('\n');
+                    string extras = ((classes.compras.CompraHotel)compra).ServicioDatos();
+                    string[] lineas = extras.Split('\n');
 
                     // The extras text is split on '\n' and drawn one row per piece, 10 points
                     // apart; the returned position keeps the following sections below it.
-                    linea = ImprimirLineas(page, gfx, linea, arglines);
+                    linea = ImprimirLineas(page, gfx, linea, lineas);
                 }
             }
 
