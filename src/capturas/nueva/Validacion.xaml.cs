@@ -420,12 +420,12 @@ namespace Lorleza.capturas.nueva
 
             return linea;
         }
-        private static int ImprimirLinea(PdfPage page, XGraphics gfx, int linea, int row, string texto)
+        private static int ImprimirLinea(PdfPage page, XGraphics gfx, int linea, int columna, string texto)
         {
             XFont fontNormal = new XFont("Arial", 8, XFontStyleEx.Regular);
             int interlineado = 10;
             gfx.DrawString(texto, fontNormal, XBrushes.Black,
-                    new XRect(row, linea, page.Width, page.Height),
+                    new XRect(columna, linea, page.Width, page.Height),
                     XStringFormats.TopLeft);
             return linea + interlineado;
         }
@@ -647,24 +647,24 @@ namespace Lorleza.capturas.nueva
             string detalles = captura.Poliza.ImprimirPago();
             string[] lineas = detalles.Split('\n');
 
-            int row = 20;
-            int frontStart = linea;
+            int columna = 20;
+            int lineaInicial = linea;
             // Payment lines go in up to three columns of six starting at x = 20, 170 and 320; from
             // the seventh line the next column restarts at the top, e.g. 14 lines fill 6, 6 and 2.
             // Lines after the eighteenth keep extending the third column downwards.
             for (int i = 0; i < lineas.Length; i++)
             {
-                if(i > 5 && row == 20)
+                if(i > 5 && columna == 20)
                 {
-                    row = 170;
-                    linea = frontStart;
+                    columna = 170;
+                    linea = lineaInicial;
                 }
-                if(i > 11 && row == 170)
+                if(i > 11 && columna == 170)
                 {
-                    row = 320;
-                    linea = frontStart;
+                    columna = 320;
+                    linea = lineaInicial;
                 }
-                linea = ImprimirLinea(page, gfx, linea, row, lineas[i]);
+                linea = ImprimirLinea(page, gfx, linea, columna, lineas[i]);
             }
             return linea;
         }
