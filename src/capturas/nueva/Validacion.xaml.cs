@@ -509,7 +509,6 @@ namespace Lorleza.capturas.nueva
             double interlineado = 12;
             string espacios = "                    ";
             XFont titulo = new XFont("Arial", 12, XFontStyleEx.Bold);
-            XFont subtitulo = new XFont("Arial", 12, XFontStyleEx.Regular);
             XFont normal = new XFont("Arial", 10, XFontStyleEx.Regular);
 
             gfx.DrawString("Datos cliente", titulo, XBrushes.Black,
