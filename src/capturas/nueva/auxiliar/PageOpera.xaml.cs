@@ -101,10 +101,9 @@ namespace Lorleza.capturas.nueva.auxiliar
         /// </summary>
         private void CalcularTotal()
         {
-            decimal calcularPrecio = precio;
             subtotal = total = 0; 
 
-            subtotal = calcularPrecio;
+            subtotal = precio;
             foreach(Item i in listaItems)
             {
                 subtotal += i.Total;
