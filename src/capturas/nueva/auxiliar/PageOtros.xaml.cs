@@ -125,12 +125,6 @@ namespace Lorleza.capturas.nueva.auxiliar
 
                 switch (i.Nombre)
                 {
-                    case "IVA":
-                        _ = i._cantidad;
-                        break;
-                    case "DESCUENTO":
-                        _ = i._cantidad;
-                        break;
                     // RA is (subtotal × 1.16) × 0.12 − subtotal × 0.1, not its 2% Porcentaje.
                     // Example: subtotal 1000 gives 139.2 − 100 = 39.2. It is stored in ra and left
                     // out of the total.
