@@ -270,9 +270,9 @@ namespace Lorleza.capturas.nueva.auxiliar
                     // Each season row's surcharge is per person, so it is multiplied here by the
                     // head count entered; the row objects come fresh from ObtenerTemporada, so
                     // this scaling happens once per lookup.
-                    x.ExtraAdultos = (decimal)adultos * x.ExtraAdultos;
-                    x.ExtraMenor = (decimal)menores * x.ExtraMenor;
-                    x.ExtraJunior = (decimal)junior * x.ExtraJunior;
+                    x.ExtraAdultos = adultos * x.ExtraAdultos;
+                    x.ExtraMenor = menores * x.ExtraMenor;
+                    x.ExtraJunior = junior * x.ExtraJunior;
                     x._cantidadExtra = x.ExtraAdultos + x.ExtraMenor + x.ExtraJunior;
 
                     if (Convert.ToDateTime(x.Llegada) < llegada) { llegada = Convert.ToDateTime(x.Llegada); }
