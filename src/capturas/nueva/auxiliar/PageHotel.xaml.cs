@@ -243,13 +243,10 @@ namespace Lorleza.capturas.nueva.auxiliar
                 int menores = int.Parse(txtMenores.Text);
                 int junior = int.Parse(txtJunior.Text);
 
-                int indice = proveedor.Id;
-                
                 string nombreH = cbHabitacion.SelectedItem.ToString();
                 
 
-                List<Tarifa> tarifas = new List<Tarifa>();
-                tarifas = ObtenerDatos.ObtenerTemporada(indice,
+                List<Tarifa> tarifas = ObtenerDatos.ObtenerTemporada(proveedor.Id,
                     nombreH,
                     dpLlegada.SelectedDate.Value,
                     dpSalida.SelectedDate.Value
