@@ -243,13 +243,10 @@ namespace Lorleza.capturas.nueva.auxiliar
                 int menores = int.Parse(txtMenores.Text);
                 int junior = int.Parse(txtJunior.Text);
 
-                int indice = proveedor.Id;
-                
                 string nombreH = cbHabitacion.SelectedItem.ToString();
                 
 
-                List<Tarifa> tarifas = new List<Tarifa>();
-                tarifas = ObtenerDatos.ObtenerTemporada(indice,
+                List<Tarifa> tarifas = ObtenerDatos.ObtenerTemporada(proveedor.Id,
                     nombreH,
                     dpLlegada.SelectedDate.Value,
                     dpSalida.SelectedDate.Value
@@ -270,9 +267,9 @@ namespace Lorleza.capturas.nueva.auxiliar
                     // Each season row's surcharge is per person, so it is multiplied here by the
                     // head count entered; the row objects come fresh from ObtenerTemporada, so
                     // this scaling happens once per lookup.
-                    x.ExtraAdultos = (decimal)adultos * x.ExtraAdultos;
-                    x.ExtraMenor = (decimal)menores * x.ExtraMenor;
-                    x.ExtraJunior = (decimal)junior * x.ExtraJunior;
+                    x.ExtraAdultos = adultos * x.ExtraAdultos;
+                    x.ExtraMenor = menores * x.ExtraMenor;
+                    x.ExtraJunior = junior * x.ExtraJunior;
                     x._cantidadExtra = x.ExtraAdultos + x.ExtraMenor + x.ExtraJunior;
 
                     if (Convert.ToDateTime(x.Llegada) < llegada) { llegada = Convert.ToDateTime(x.Llegada); }
