@@ -144,7 +144,7 @@ namespace Lorleza.classes
             ActualizarBancos();
             // Rows with id 0 are inserted and the rest updated; items removed from the lists are
             // never deleted from the database here.
-            ActualizarContantos();
+            ActualizarContactos();
             ActualizarImpuestos();
             //si se cargo un contrato se registra, como al crear el proveedor
             if (Contrato != null)
@@ -189,7 +189,7 @@ namespace Lorleza.classes
         }
 
         //metodo que actualiza cada contacto asignado
-        private void ActualizarContantos()
+        private void ActualizarContactos()
         {
             // Id 0 marks a contact not yet saved; the others are updated by id.
             foreach (Contacto nuevoContacto in Contactos)
