@@ -72,7 +72,7 @@ namespace Lorleza.classes.funciones
 
                     for (int j = 0; j < impuestosDS.Tables[0].Rows.Count; j++)
                     {
-                        Impuesto contacto = new Impuesto
+                        Impuesto impuesto = new Impuesto
                         {
                             Id = int.Parse(impuestosDS.Tables[0].Rows[j]["idimpuesto"].ToString()),
                             Nombre = impuestosDS.Tables[0].Rows[j]["impuesto"].ToString(),
@@ -80,7 +80,7 @@ namespace Lorleza.classes.funciones
                             Agregar = impuestosDS.Tables[0].Rows[j]["incluido"].ToString() == "True"
                         };
 
-                        proveedor.Impuestos.Add(contacto);
+                        proveedor.Impuestos.Add(impuesto);
                     }
 
                     MySqlDataAdapter bancosDA = new MySqlDataAdapter("obtenerBancosPorId", mySqlConnection);
@@ -172,7 +172,7 @@ namespace Lorleza.classes.funciones
 
                 for (int j = 0; j < impuestosDS.Tables[0].Rows.Count; j++)
                 {
-                    Impuesto contacto = new Impuesto
+                    Impuesto impuesto = new Impuesto
                     {
                         Id = int.Parse(impuestosDS.Tables[0].Rows[j]["idimpuesto"].ToString()),
                         Nombre = impuestosDS.Tables[0].Rows[j]["impuesto"].ToString(),
@@ -180,7 +180,7 @@ namespace Lorleza.classes.funciones
                         Agregar = impuestosDS.Tables[0].Rows[j]["incluido"].ToString() == "True"
                     };
 
-                    proveedor.Impuestos.Add(contacto);
+                    proveedor.Impuestos.Add(impuesto);
                 }
 
                 MySqlDataAdapter bancosDA = new MySqlDataAdapter("obtenerBancosPorId", mySqlConnection);
@@ -270,23 +270,23 @@ namespace Lorleza.classes.funciones
                         Dolar = dataSet.Tables[0].Rows[i]["dolar"].ToString() == "1"
                     };
 
-                    MySqlDataAdapter impuestosDA = new MySqlDataAdapter("obtenerContactosPorId", mySqlConnection);
-                    impuestosDA.SelectCommand.CommandType = CommandType.StoredProcedure;
-                    impuestosDA.SelectCommand.Parameters.AddWithValue("_idp", proveedor.Id);
+                    MySqlDataAdapter contactosDA = new MySqlDataAdapter("obtenerContactosPorId", mySqlConnection);
+                    contactosDA.SelectCommand.CommandType = CommandType.StoredProcedure;
+                    contactosDA.SelectCommand.Parameters.AddWithValue("_idp", proveedor.Id);
 
-                    DataSet impuestosDS = new DataSet();
-                    impuestosDA.Fill(impuestosDS);
+                    DataSet contactosDS = new DataSet();
+                    contactosDA.Fill(contactosDS);
 
-                    for (int j = 0; j < impuestosDS.Tables[0].Rows.Count; j++)
+                    for (int j = 0; j < contactosDS.Tables[0].Rows.Count; j++)
                     {
                         Contacto contacto = new Contacto
                         {
-                            Id = int.Parse(impuestosDS.Tables[0].Rows[j]["idcontacto"].ToString()),
-                            Nombre = impuestosDS.Tables[0].Rows[j]["nombre"].ToString(),
-                            Puesto = impuestosDS.Tables[0].Rows[j]["puesto"].ToString(),
-                            Correo = impuestosDS.Tables[0].Rows[j]["correo"].ToString(),
-                            Telefono1 = impuestosDS.Tables[0].Rows[j]["telefono_fijo"].ToString(),
-                            Telefono2 = impuestosDS.Tables[0].Rows[j]["telefono_movil"].ToString()
+                            Id = int.Parse(contactosDS.Tables[0].Rows[j]["idcontacto"].ToString()),
+                            Nombre = contactosDS.Tables[0].Rows[j]["nombre"].ToString(),
+                            Puesto = contactosDS.Tables[0].Rows[j]["puesto"].ToString(),
+                            Correo = contactosDS.Tables[0].Rows[j]["correo"].ToString(),
+                            Telefono1 = contactosDS.Tables[0].Rows[j]["telefono_fijo"].ToString(),
+                            Telefono2 = contactosDS.Tables[0].Rows[j]["telefono_movil"].ToString()
                         };
 
                         proveedor.Contactos.Add(contacto);
