@@ -337,10 +337,9 @@ namespace Lorleza.classes
                     conn.Open();
 
                     //instancia del procedimiento para insertar un nuevo contrato
-                    MySqlCommand cmd = new MySqlCommand();
                     // Plain parameterized insert rather than a stored procedure; the file bytes go
                     // in as a binary parameter.
-                    using (cmd = new MySqlCommand("INSERT INTO contratos(contrato,idproveedor) VALUES(@contrato,@idproveedor)", conn))
+                    using (MySqlCommand cmd = new MySqlCommand("INSERT INTO contratos(contrato,idproveedor) VALUES(@contrato,@idproveedor)", conn))
                     {
                         cmd.Parameters.AddWithValue("@contrato", contrato);
                         cmd.Parameters.AddWithValue("@idproveedor", Id);

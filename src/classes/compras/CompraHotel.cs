@@ -140,7 +140,6 @@ namespace Lorleza.classes.compras
         public string ServicioDatos()
         {
             string texto = "";
-            string salto = "\n";
             foreach(ServicioExtra se in Extras)
             {
                 texto += se.Nombre;
