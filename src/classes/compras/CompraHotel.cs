@@ -128,9 +128,7 @@ namespace Lorleza.classes.compras
 
         public string ServiciosTitulos()
         {
-            string texto;
-            texto = "Servicio                        Cantidad          C/U               Total";
-            return texto;
+            return "Servicio                        Cantidad          C/U               Total";
         }
 
         /// <summary>

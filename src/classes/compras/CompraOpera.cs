@@ -43,8 +43,7 @@ namespace Lorleza.classes.compras
         /// </summary>
         public override string GetTablasDetalles()
         {
-            string Titulo = "Reservación a nombre de: ";
-            return Titulo;
+            return "Reservación a nombre de: ";
         }
 
         public string GetTablaDetalles()
