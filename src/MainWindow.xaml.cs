@@ -38,7 +38,7 @@ namespace Lorleza
             try
             {
                 string usuario = txtUsuario.Text;
-                string password = txtPassword.Password.ToString();
+                string password = txtPassword.Password;
 
                 string passwordEncriptada = Encrypt.GetSHA256(password);
 

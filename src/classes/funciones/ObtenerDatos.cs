@@ -796,9 +796,9 @@ namespace Lorleza.classes.funciones
 
                 mySqlDataAdapter.Fill(dataSet);
 
-                foreach(var row in dataSet.Tables[0].Rows)
+                foreach(DataRow row in dataSet.Tables[0].Rows)
                 {                  
-                    cantidad = decimal.Parse(((DataRow)row)["cargos_extra"].ToString());     
+                    cantidad = decimal.Parse(row["cargos_extra"].ToString());     
                 }
                 
             }
