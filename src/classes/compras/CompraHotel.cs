@@ -128,9 +128,7 @@ namespace Lorleza.classes.compras
 
         public string ServiciosTitulos()
         {
-            string texto;
-            texto = "Servicio                        Cantidad          C/U               Total";
-            return texto;
+            return "Servicio                        Cantidad          C/U               Total";
         }
 
         /// <summary>
@@ -140,7 +138,6 @@ namespace Lorleza.classes.compras
         public string ServicioDatos()
         {
             string texto = "";
-            string salto = "\n";
             foreach(ServicioExtra se in Extras)
             {
                 texto += se.Nombre;
